@@ -1,0 +1,502 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using Mono.Zeroconf;
+
+
+namespace FamiliesSync
+{
+    public class SqliteToFdb
+    {
+        /// <summary>
+        ///   convert/transfer sqlite to fdb, including ext content like images
+        /// </summary>
+        /// <returns></returns>
+        ///
+        public static string Convert (Form1 f1, string inputFile, string outputFile, UpdateProgressDelegate updateProgress)
+        {
+            // Cache info from the main thread for use in the progress reporting thread
+            cancelled = false;
+            form1 = f1;
+            // Counters
+            individuals = 0;
+            families = 0;
+            okPictures = 0;
+            errors = 0;
+            picPath = null;
+
+            // Start Debug Log
+            if (form1.settings.Tracing)
+            {
+                form1.LogMessage("Converting file " + inputFile);
+            }
+
+            var connection =
+                new SQLiteConnection("Data Source=" + inputFile + ";Version=3");
+            connection.Open ();
+
+            try
+            {
+                var tableCommand =
+                    new SQLiteCommand("SELECT Setting FROM tblHR WHERE Item = 'Version'", connection);
+                string firstVersion = (string) tableCommand.ExecuteScalar ();
+                if (firstVersion.StartsWith ("GED")) {
+                    throw new Exception (
+                        "This file originated from a GEDCOM file and cannot be transferred to Legacy");
+                }
+                tableCommand =
+                    new SQLiteCommand (
+                        "SELECT Setting FROM tblHR WHERE Item = 'LegacyVer'",
+                        connection);
+                string version = (string) tableCommand.ExecuteScalar ();
+                tableCommand =
+                    new SQLiteCommand (
+                        "SELECT Setting FROM tblHR WHERE Item = 'Version'",
+                        connection);
+                string vString = (string)tableCommand.ExecuteScalar ();
+
+                string blankFile;
+                if (version.StartsWith ("6.0")) {
+                    blankFile = "new6-0.fdb";
+                } else if (version.StartsWith ("7.0")) {
+                    blankFile = "new7-0.fdb";
+                } else if (version.StartsWith("7.4")) {
+                    blankFile = "new7-4.fdb";
+                } else if (vString == "7o") {
+                    blankFile = "new7-5o.fdb";
+                } else if (version.StartsWith("7.5")) {
+                    blankFile = "new7-5.fdb";
+                } else if (version.StartsWith("8.0")) {
+                    blankFile = "new8-0.fdb";
+                } else if (version.StartsWith("9.0")) {
+                    blankFile = "new9-0.fdb";
+                } else {
+                    throw new Exception (
+                        "Unsupported file version " + vString);
+                }
+
+                // Note that we may not change the input file as we may want to convert it back
+
+                int iVersion = int.Parse(version.Substring(0, 1));
+                if (iVersion >= 8)
+                {
+                    // default picture path for FT2014+
+                    // first get root of MyDocsLFTPath from the lookup table
+                    tableCommand = new SQLiteCommand("SELECT Setting FROM tblHR WHERE Item = '[fs122]'", connection);
+                    string rootPath = (string)tableCommand.ExecuteScalar();
+
+                    if (rootPath == null)
+                    {
+                        picPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+                            @"Legacy Family Tree\Media");
+                    }
+                    else
+                    {
+                        // do the substitution
+                        picPath = FdbToSqlite.Replace (rootPath, "[MyDocsLFTPath]", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+                            @"Legacy Family Tree"), StringComparison.InvariantCultureIgnoreCase); 
+                    }
+                }
+                else
+                {
+                    // Note that picPath is VERY important as relative paths are stored in the DB, so you must get the base right
+                    picPath = form1.GetUserSetting(form1.DefaultPicturePath);
+                }
+
+                // STEP 1: Copy empty db.
+                File.Copy (blankFile, outputFile,true);
+
+                using (var outCon =
+                        new OleDbConnection ("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + outputFile +
+                                             "; Persist Security Info=False;")
+                ) {
+                    // Start Debug Log
+                    if (form1.settings.Tracing) {
+                        form1.LogMessage ("Creating file " + outputFile);
+                    }
+
+                    // STEP 2: Connect with both the FDB and SQLite databases
+                    outCon.Open ();
+                    // STEP 3: Read all tables names from .fdb file
+                    var tableRestrictions =
+                        new string[4] {
+                            null, null, null, "Table"
+                        };
+                    var tables = outCon.GetSchema ("Tables", tableRestrictions);
+
+                    try {
+                        // Version one check IMAGE table exists.
+                        var testCommand =
+                            new SQLiteCommand (
+                                "SELECT * FROM Images LIMIT 1",
+                                connection);
+                        testCommand.ExecuteReader();
+                        separateImageTable = true;
+                    } catch (Exception) {
+                        separateImageTable = false;
+                    }
+
+                    // STEP 5 : For each table name of  fdb file read the table schema
+                    for (int i = 0;
+                        i < tables.Rows.Count;
+                        i++)
+                    {
+                        string tablename = tables.Rows[i][2].ToString ();
+                        cancelled = form1.SetLabelAction (string.Format("Converting {0} from SqLite: {1}", Path.GetFileNameWithoutExtension (inputFile), tablename));
+                        if (cancelled) {
+                            break;
+                        }
+
+                        // An OleDbCommand to read schema
+                        var cmd = new OleDbCommand (tablename, outCon) {
+                            CommandType = CommandType.TableDirect
+                        };
+                        DataTable schemaTable;
+
+                        using (var read = cmd.ExecuteReader(CommandBehavior.SchemaOnly)) {
+                            schemaTable = read.GetSchemaTable ();
+                        }
+
+                        DataTable dbSchemaColumns = outCon.GetSchema("Columns");
+                        var columnRestrictions = dbSchemaColumns.Select("[TABLE_NAME]='" + tablename + "'");
+                        var columnDefaults = new Dictionary <string, Object> ();
+                        foreach (var column in columnRestrictions) {
+                            string key = (string)column.ItemArray[3];
+                            if (key == "Order") key = "OrderX";
+                            if (key == "References") key = "ReferencesX";
+                            columnDefaults.Add (key, column["COLUMN_DEFAULT"]);
+                        }
+
+                        // An OleDbCommand to insert/modify
+                        var scmd = outCon.CreateCommand ();
+                        try {
+                            // Configure command
+                            scmd.CommandType = CommandType.Text;
+                            // Create scheme for database table fields
+                            Dictionary <string, DbType> dbSchema = new Dictionary <string, DbType> ();
+                            Dictionary <string, string> rawNames = new Dictionary <string, string> ();
+                            Dictionary <string, Type> dbTypes = new Dictionary <string, Type> ();
+
+                            foreach (DataRow drow in schemaTable.Rows) {
+                                string columnName = (string)drow["ColumnName"];
+                                Type type = (Type)drow["DataType"];
+                                dbTypes [columnName] = type;
+                                DbType t = DbType.String;
+                                if (type == typeof (int)) t = DbType.Int32;
+                                else if (type == typeof (short)) t = DbType.Int16;
+                                else if (type == typeof (byte)) t = DbType.Byte;
+                                else if (type == typeof (double)) t = DbType.Double;
+                                dbSchema [columnName] = t;
+                                string newKey;
+                                if (columnName == "Order") {
+                                    newKey = "OrderX";
+                                } else if (columnName == "References") {
+                                    newKey = "ReferencesX";
+                                } else {
+                                    newKey = columnName;
+                                }
+                                rawNames [newKey] = columnName;
+
+                            }
+                            // Get all data from sqlite
+                            var sqlCmd =
+                                new SQLiteCommand (string.Format("SELECT * FROM {0}", tablename), connection);
+                            var sqlReader = sqlCmd.ExecuteReader ();
+
+                            // Create record index lookup
+                            Dictionary <string, int> recIndex = new Dictionary <string, int> ();
+
+                            foreach (string name in rawNames.Keys) {
+                                int ordinal = sqlReader.GetOrdinal (name);
+                                if (ordinal >= 0) {
+                                    recIndex [name] = ordinal;
+                                }
+                            }
+                            // For the tblHL and tblHB we have to give a unique id
+                            int idHL = 1;
+                            int idHB = 1;
+                            OleDbTransaction trans = outCon.BeginTransaction ();
+                            try {
+                                scmd.Transaction = trans;
+                                int counter = 0;
+                                while (true) {
+                                    try {
+                                        if (!sqlReader.Read ()) break;
+                                    } catch (Exception ex0) {
+                                        if (tablename != "tblHL") {
+                                            // tblHL has issues
+                                            errors++;
+                                            form1.LogMessage(string.Format("Error reading table {0}: {1}",
+                                                                           tablename, ex0.Message));
+                                        }
+                                        break;
+                                    }
+                                    // hard limit
+                                    if ((tablename == "tblHL") && idHL > 200) continue;
+
+                                    // Start insert
+                                    StringBuilder icmd = new StringBuilder ();
+                                    StringBuilder vcmd = new StringBuilder ();
+                                    icmd.Append (string.Format ("INSERT INTO {0} (", tablename));
+                                    vcmd.Append (") VALUES (");
+
+                                    counter++;
+                                    if (counter%100 == 0) {
+                                        cancelled = form1.SetLabelAction (string.Format("Converting {0} from SqLite: {1} - {2} records", Path.GetFileNameWithoutExtension (inputFile), tablename, counter));
+                                        if (cancelled) {
+                                            break;
+                                        }
+                                    }
+                                    bool hit = false;
+                                    // Set parameters
+                                    foreach (string kv in rawNames.Keys) {
+                                        string columnName = rawNames [kv];
+                                        if (recIndex.ContainsKey (kv)) {
+                                            int position = recIndex [kv];
+                                            object value;
+                                            try {
+                                                value = sqlReader [position];
+                                            } catch (Exception) {
+                                                continue;
+                                            }
+                                            if ((tablename == "tblIR") && (columnName == "IDIR")
+                                                && (value.ToString () != "0")) individuals++;
+                                            if ((tablename == "tblMR") && (columnName == "IDMR")
+                                                && (value.ToString () != "0")) families++;
+                                            // Check for default:
+                                            if ((tablename == "tblIR") && columnDefaults.ContainsKey(columnName)) {
+                                                string checkValue = columnDefaults[columnName] as string;
+                                                if (checkValue != null) {
+                                                    checkValue = checkValue.Replace ("\"", string.Empty);
+                                                    if (value.ToString () == checkValue) {
+                                                        continue;
+                                                    }
+                                                }
+                                            }
+                                            if ((tablename == "tblHR") && (columnName == "Item")) {
+                                                if (value.ToString ().StartsWith ("GEDCOM_") || 
+                                                    value.ToString ().StartsWith("FAMILIES_")) {
+                                                    hit = true;
+                                                    break;
+                                                }
+                                            }
+                                            if (icmd [icmd.Length - 1] != '(') {
+                                                icmd.Append (", ");
+                                            }
+                                            icmd.Append ("[" + columnName + "]");
+                                            if (vcmd [vcmd.Length - 1] != '(') {
+                                                vcmd.Append (", ");
+                                            }
+                                            Type valType = dbTypes [columnName];
+
+                                            if ((tablename == "tblBR") && (columnName == "IDBPPic") &&
+                                                ((int) (long) value == -1)) {
+                                                vcmd.Append (
+                                                    idBP.ToString ()); // assume this field shows up BEFORE all the others are converted, don't replace zero if encountered after
+                                                // Add pic to picPath
+                                                string fullName = "";
+                                                try {
+                                                    byte[] imageBytes;
+                                                    if (separateImageTable) {
+                                                        long imageId = (long)sqlReader["ImageId"];
+                                                        var imageCommand =
+                                                            new SQLiteCommand ("SELECT Image FROM Images WHERE ImageId = " + imageId, connection);
+                                                        imageBytes = (byte[])imageCommand.ExecuteScalar();
+                                                    } else {
+                                                        imageBytes = System.Convert.FromBase64String((string)sqlReader["Image"]);
+                                                    }
+                                                    Bitmap im = new Bitmap(new MemoryStream(imageBytes));
+                                                    string name = (string)sqlReader["PicName"];
+                                                    fullName = Path.Combine(picPath, name);
+                                                    if (!IsInsideFolder(picPath, fullName)) {
+                                                        throw new IOException("Picture name points outside the picture folder");
+                                                    }
+                                                    im.Save(fullName);
+                                                    okPictures++;
+                                                } catch (Exception) {
+                                                    errors++;
+                                                    form1.LogMessage(string.Format("Failed to write new picture to {0}", fullName));
+                                                }
+                                            } else if ((tablename == "tblHL") && (columnName == "IDHL")) {
+                                                vcmd.Append (idHL++);
+                                            } else if ((tablename == "tblHB") && (columnName == "IDHB")) {
+                                                vcmd.Append (idHB++);
+                                            } else if (valType == typeof (string)) {
+                                                if (value is System.DBNull) {
+                                                    value = "";
+                                                }
+                                                if ((columnName.Contains ("Notes")) || (columnName == "References")
+                                                    || (columnName == "Medical") || (columnName == "Desc" && tablename == "tblER")
+                                                    || (columnName == "SrcNote") || (columnName == "SrcText") || (columnName == "SrcDetNote") || (columnName == "SrcDetText"))
+                                                {
+                                                    var sb = new StringBuilder ((string)value);
+                                                    sb.Replace ("<b>", "«b»");
+                                                    sb.Replace ("</b>", "«/b»");
+                                                    sb .Replace ("<i>", "«i»");
+                                                    sb.Replace ("</i>", "«/i»");
+                                                    sb.Replace ("<u>", "«u»");
+                                                    sb.Replace ("</u>", "«/u»");
+                                                    sb.Replace ("<sup>", "«sup»");
+                                                    sb.Replace ("</sup>", "«/sup»");
+                                                    sb.Replace ("\t", "«tab»");
+
+                                                    value = sb.ToString ();
+                                                }
+                                                // Quick and dirty hack for newlines
+                                                string pVal = ((string)value).Replace ("\n", "\r\n");
+                                                while (pVal.Contains ("\r\r"))
+                                                    pVal = pVal.Replace ("\r\r", "\r");
+
+                                                pVal = pVal.Replace ("'", "''");
+                                                vcmd.Append ("'" + pVal + "'");
+
+                                            } else if ((valType == typeof (double)) && !(value is DBNull)) {
+                                                double d = 0;
+                                                double.TryParse ((string)value, NumberStyles.Any, CultureInfo.InvariantCulture, out d);
+                                                vcmd.Append (d.ToString (CultureInfo.InvariantCulture));
+                                            } else {
+                                                if (value is System.DBNull) {
+                                                    value = 0;
+                                                }
+                                                vcmd.Append (value.ToString ());
+                                            }
+
+                                            // picPath gets set on the first scan of tblBP
+                                            // idBP gets set when picPath is encountered in the picPath value
+                                            if (string.IsNullOrEmpty(picPath) && (tablename == "tblBP") && (columnName == "PicPath") && !string.IsNullOrEmpty ((string)value)) {
+                                                picPath = (string)value;
+                                                idBP = (int)(long)sqlReader["IDBP"];
+                                            }
+
+                                            if ((iVersion >= 8) && 
+                                                (idBP == 0) && 
+                                                (columnName == "PicPath") && 
+                                                !string.IsNullOrEmpty((string) value) && 
+                                                (picPath == ((string) value))) {
+                                                idBP = (int)(long)sqlReader["IDBP"];
+                                            }
+                                        }
+                                    }
+
+                                    // Skip skipped records
+                                    if (hit) continue;
+
+                                    scmd.CommandText = icmd.ToString () + vcmd.ToString () + ");";
+                                    try {
+                                        scmd.ExecuteNonQuery ();
+                                    } catch (OleDbException ex02) {
+                                        errors++;
+                                        form1.LogMessage(string.Format ("Error inserting record [{0}]: {1}",
+                                                                       scmd.CommandText, ex02.Message));
+                                    }
+                                }
+                                sqlReader.Close ();
+                                cancelled = form1.SetLabelAction (string.Format("Converting {0} from SQLite: {1} - {2} records", Path.GetFileNameWithoutExtension (inputFile), tablename, counter));
+                                if (cancelled) {
+                                    break;
+                                }
+                                trans.Commit ();
+                            } finally {
+                                if (trans != null) {
+                                    trans.Dispose ();
+                                }
+                            }
+                        } finally {
+                            if (scmd != null) {
+                                scmd.Dispose ();
+                            }
+                        }
+
+                        // Set pic path for FT2014+ files
+                        // FT7 files have a PicPath of a specific picture (which causes FT to append a file name to that path)
+                        // FT2014 files have a PicPath of the default folder.  The pictures are stored one level deeper than this.
+                        if ((iVersion >= 8) && (tablename == "tblBP") && (idBP == 0))
+                        {
+                            using (var oledbCommand = outCon.CreateCommand())
+                            {
+                                oledbCommand.CommandType = CommandType.Text;
+                                oledbCommand.CommandText = "INSERT INTO tblBP (picPath) VALUES (?)";
+                                oledbCommand.Parameters.AddWithValue("@picPath", (object)picPath ?? DBNull.Value);
+                                oledbCommand.ExecuteNonQuery();
+
+                                // get the identity
+                                oledbCommand.Parameters.Clear();
+                                oledbCommand.CommandText = "Select @@Identity";
+                                idBP = (int)oledbCommand.ExecuteScalar();
+                            }
+                        }
+                        // Set pic path if entire base does not have an assigned picture path
+                        else if ((tablename == "tblBP") && (picPath == null))
+                        {
+                            // {Documents}\FamiliesSync\Photos
+                            string userPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                            string famPath = Path.Combine(userPath, "FamiliesSync");
+                            picPath = Path.Combine(famPath, "Photos\\");
+                            using (var oledbCommand = outCon.CreateCommand())
+                            {
+                                oledbCommand.CommandType = CommandType.Text;
+                                oledbCommand.CommandText = "INSERT INTO tblBP (picPath) VALUES (?)";
+                                oledbCommand.Parameters.AddWithValue("@picPath", picPath);
+                                oledbCommand.ExecuteNonQuery();
+
+                                // It must be identity "2", not "1" because FT2014 also has a bogus entry
+                                idBP = 2;
+                            }
+                        }
+
+                        cancelled = updateProgress.Invoke(((i + 1)*100)/tables.Rows.Count);
+                        if (cancelled)
+                            break;
+                    }
+
+                    updateProgress.Invoke(100);
+                    outCon.Close ();
+                    if (cancelled) {
+                        throw new Exception ("Transfer was cancelled by user");
+                    }
+                    string msg = string.Format ("{0} errors, {1} individuals, {2} families, {3} new pictures", errors,
+                                               individuals, families, okPictures);
+                    return msg;
+                }
+            } catch (Exception ex) {
+                string msg = ex.Message;
+                throw;
+            } finally {
+                connection.Close ();
+            }
+        }
+
+        private static bool IsInsideFolder(string folder, string path)
+        {
+            string root = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString())) {
+                root += Path.DirectorySeparatorChar;
+            }
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private int idHL = 1;
+
+        private static bool cancelled = false;
+        private static string picPath;
+        private static int idBP;
+        private static Form1 form1;
+        private static int individuals;
+        private static int families;
+        private static int okPictures;
+        private static int errors;
+        private static bool separateImageTable;
+    }
+
+    public delegate void OnServiceRemovedDelegate(object o, ServiceBrowseEventArgs args);
+
+    public delegate void OnServiceResolvedDelegate(object o, ServiceResolvedEventArgs args);
+
+    public delegate bool UpdateProgressDelegate(int progress);
+}

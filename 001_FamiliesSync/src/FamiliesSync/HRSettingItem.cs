@@ -1,0 +1,12 @@
+namespace FamiliesSync
+{
+    public class HRSettingItem
+    {
+        [SQLite.PrimaryKey]
+        public string Item { get; set; }
+        public string Setting { get; set; }
+
+        public HRSettingItem() { }
+
+    }
+}

@@ -1,0 +1,17 @@
+namespace FamiliesSync
+{
+    public class SourceType
+    {
+        /// <summary>
+        /// The database assigns this key on insert.
+        /// </summary>
+        [SQLite.AutoIncrement]
+        [SQLite.PrimaryKey]
+        public int IDST { get; set; }
+        public string SrcType { get; set; }
+        public SourceType()
+        {
+        }
+    }
+
+}

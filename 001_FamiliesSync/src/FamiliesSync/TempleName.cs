@@ -1,0 +1,13 @@
+namespace FamiliesSync
+{
+    public class TempleName
+    {
+        [SQLite.PrimaryKey]
+        public int IDTR { get; set; }
+        public string Temple { get; set; }
+        public TempleName()
+        {
+        }
+    }
+
+}
