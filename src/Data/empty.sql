@@ -1,0 +1,1 @@
+CREATE TABLE tblHR (Item text, Setting text);
