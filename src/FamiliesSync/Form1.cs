@@ -30,6 +30,7 @@ namespace FamiliesSync
             okPictures = 0;
             errors = 0;
             picPath = null;
+            idBP = 0;
 
             // Start Debug Log
             if (form1.settings.Tracing)

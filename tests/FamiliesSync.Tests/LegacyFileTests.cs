@@ -107,6 +107,39 @@ namespace FamiliesSync.Tests
             Assert.Equal("LegacyVer,Version", Scalar(back, "SELECT group_concat(Item) FROM tblHR"));
         }
 
+        [Fact]
+        public void PictureAddedOnTheDeviceGoesToTheMediaFolder()
+        {
+            string media = Path.Combine(folder, "media");
+            Directory.CreateDirectory(media);
+            string fdb = Path.Combine(folder, "family.fdb");
+            File.Copy("new8-0.fdb", fdb);
+            Execute(fdb, "INSERT INTO tblHR (Item, Setting) VALUES ('LegacyVer', @p0), ('Version', @p1), ('[fs122]', @p2)", "8.0.0.0", "8", media);
+            var form1 = new Form1();
+            string sqlite = Path.Combine(folder, "family.sqlite");
+            form1.ConvertToDevice(fdb, sqlite);
+
+            // IDBPPic -1 marks a picture taken on the device; the second name would leave the folder.
+            byte[] png;
+            using (var bitmap = new Bitmap(20, 10))
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, ImageFormat.Png);
+                png = stream.ToArray();
+            }
+            Execute(sqlite, "INSERT INTO Images (ImageId, Image) VALUES (1, @p0)", png);
+            Execute(sqlite, "INSERT INTO tblBR (IDBR, IDIR, IDType, PicType, PicName, IDBPPic, ImageId) VALUES (1, 1, 0, 0, @p0, -1, 1), (2, 1, 0, 0, @p1, -1, 1)",
+                "new.png", "../outside.png");
+
+            string back = Path.Combine(folder, "back.fdb");
+            Assert.Equal("1 errors, 0 individuals, 0 families, 1 new pictures", form1.ConvertFromDevice(sqlite, back));
+            Assert.True(File.Exists(Path.Combine(media, "new.png")));
+            Assert.False(File.Exists(Path.Combine(folder, "outside.png")));
+            // The media folder is added to tblBP, and the new pictures point at its row.
+            Assert.Equal(media, Scalar(back, "SELECT PicPath FROM tblBP"));
+            Assert.Equal(Scalar(back, "SELECT IDBP FROM tblBP"), Scalar(back, "SELECT IDBPPic FROM tblBR WHERE IDBR = 1"));
+        }
+
         [Theory]
         [InlineData("GED55", "7.0", "This file originated from a GEDCOM file and cannot be transferred to Legacy")]
         [InlineData("5", "5.0", "Unsupported file version 5")]
