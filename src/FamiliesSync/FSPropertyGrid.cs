@@ -6,6 +6,7 @@ using Skybound.VisualTips;
 using Skybound.VisualTips.Rendering;
 using VisualHint.SmartPropertyGrid;
 using VisualHint.SmartPropertyGrid.Editors;
+using PropertyGrid = VisualHint.SmartPropertyGrid.PropertyGrid;
 
 namespace FamiliesSync
 {
