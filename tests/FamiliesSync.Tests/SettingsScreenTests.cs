@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using FamiliesSync;
+using Xunit;
+
+namespace FamiliesSync.Tests
+{
+    public class SettingsScreenTests
+    {
+        /// <summary>
+        /// The settings screen shows the settings by category, refuses a value a validator rejects
+        /// (the setting keeps its value and the error tip tells why) and stores a good one. Values
+        /// go in as the user's edits reach them: through the hosted grid's rows.
+        /// </summary>
+        [Fact]
+        public void SettingsScreenRefusesBadValuesAndStoresGoodOnes()
+        {
+            Form1 form1 = new Form1();
+            Settings settings = form1.settings;
+            using (Form screen = form1.CreateSettingsForm())
+            {
+                screen.Show();
+                Application.DoEvents();
+                PropertyGrid grid = screen.Controls[0].Controls.OfType<PropertyGrid>().Single();
+                GridItem root = grid.SelectedGridItem;
+                while (root.Parent != null)
+                    root = root.Parent;
+                List<GridItem> categories = root.GridItems.Cast<GridItem>().ToList();
+                Assert.Equal(new[] { "General", "Media" }, categories.Select(c => c.Label.Trim('\u200B')));
+                GridItem first = categories[0].GridItems.Cast<GridItem>().First();
+                Assert.Equal("Device Types", first.Label.Trim('\u200B'));
+                Assert.Equal("The device types to be synced", first.PropertyDescriptor.Description);
+
+                settings.DeviceTypes = Settings.DeviceType.Android;
+                Edit(grid, categories, "DeviceTypes", (Settings.DeviceType) 0);
+                Assert.Equal(Settings.DeviceType.Android, settings.DeviceTypes);
+                Assert.Contains("You must check at least one item", CloseTips(screen));
+                Edit(grid, categories, "DeviceTypes", Settings.DeviceType.iDevice | Settings.DeviceType.Android);
+                Assert.Equal(Settings.DeviceType.iDevice | Settings.DeviceType.Android, settings.DeviceTypes);
+
+                settings.MaxDocumentSize = 5;
+                Edit(grid, categories, "MaxDocumentSize", 21);
+                Assert.Equal(5, settings.MaxDocumentSize);
+                Assert.Contains("The value must be between 1 and 20", CloseTips(screen));
+                Edit(grid, categories, "MaxDocumentSize", 20);
+                Assert.Equal(20, settings.MaxDocumentSize);
+
+                settings.CopyDocuments = false;
+                Edit(grid, categories, "CopyDocuments", true);
+                Assert.True(settings.CopyDocuments);
+                Assert.Empty(CloseTips(screen));
+            }
+        }
+
+        private static void Edit(PropertyGrid grid, List<GridItem> categories, string name, object value)
+        {
+            GridItem item = categories.SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.PropertyDescriptor.Name == name);
+            grid.SelectedGridItem = item;
+            item.PropertyDescriptor.SetValue(grid.SelectedObject, value);
+        }
+
+        /// <summary>
+        /// Closes the open windows other than the screen (the tips) and gives their texts.
+        /// </summary>
+        private static List<string> CloseTips(Form screen)
+        {
+            List<Form> tips = Application.OpenForms.Cast<Form>().Where(f => f != screen && f.Visible).ToList();
+            List<string> texts = tips.SelectMany(Texts).ToList();
+            tips.ForEach(f => f.Close());
+            return texts;
+        }
+
+        private static IEnumerable<string> Texts(Control control)
+        {
+            return new[] { control.Text }.Concat(control.Controls.Cast<Control>().SelectMany(Texts));
+        }
+    }
+}
