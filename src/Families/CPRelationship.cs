@@ -3,6 +3,7 @@ namespace Families
     /// <summary>
     /// Child-to-parent relationship lookup row, cached by Database.GetCPRelationships.
     /// </summary>
+    [SQLite.Table("tblCP")]
     public class CPRelationship
     {
         [SQLite.AutoIncrement, SQLite.PrimaryKey]

@@ -3,6 +3,7 @@ namespace Families
     /// <summary>
     /// Declared in the Families namespace, not FamiliesSync.
     /// </summary>
+    [SQLite.Table("tblMS")]
     public class MarriageStatus
     {
         [SQLite.PrimaryKey, SQLite.AutoIncrement]

@@ -7,6 +7,7 @@ namespace FamiliesSync
     /// Address row. Text fields start out as "" so ToString and callers do not have to check for
     /// null, though rows read from the database can still hold null.
     /// </summary>
+    [SQLite.Table("tblAR")]
     public class Address
     {
         [SQLite.PrimaryKey]

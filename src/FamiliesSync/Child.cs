@@ -4,6 +4,7 @@ namespace FamiliesSync
     /// Links one person (IDIR) to one parent couple (IDMR). OrderX sets the order of siblings in
     /// GetChildren.
     /// </summary>
+    [SQLite.Table("tblCR")]
     public class Child
     {
         [SQLite.PrimaryKey, SQLite.AutoIncrement]

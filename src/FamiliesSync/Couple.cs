@@ -4,6 +4,7 @@ namespace FamiliesSync
     /// Couple row. The row key is ID, and IDMR is the marriage number the other tables use; the two
     /// are separate columns and need not match.
     /// </summary>
+    [SQLite.Table("tblMR")]
     public class Couple
     {
         [SQLite.AutoIncrement, SQLite.PrimaryKey]

@@ -91,6 +91,27 @@ namespace FamiliesSync
             }
         }
 
+        /// <summary>
+        /// Inserts the row and gives its key (the new rowid, which is the key column of every table
+        /// here), where sqlite-net's own Insert gives the count of rows.
+        /// </summary>
+        public new int Insert(object obj)
+        {
+            base.Insert(obj);
+            return (int)SQLite3.LastInsertRowid(Handle);
+        }
+
+        /// <summary>
+        /// Inserts a row of T with its defaults and gives it back with its new key, so that a later
+        /// Update writes that row.
+        /// </summary>
+        public T InsertDefault<T>() where T : new()
+        {
+            T row = new T();
+            Insert(row);
+            return row;
+        }
+
         public enum Operation
         {
             Insert,
@@ -346,8 +367,7 @@ namespace FamiliesSync
             }
             SurnameRecord surnameRecord = new SurnameRecord();
             surnameRecord.Surname = surname;
-            // Insert returns the number of rows inserted, not the new key, so a newly created
-            // surname returns 1 instead of its IDNR.
+            // Insert returns the new row's key, so a newly created surname returns its IDNR.
             return Insert(surnameRecord);
         }
 
@@ -619,8 +639,7 @@ namespace FamiliesSync
 
             Families.MarriageStatus marriageStatus = new Families.MarriageStatus();
             marriageStatus.MarStatus = status;
-            // Insert returns the number of rows inserted, so the ID cached here is 1 rather than
-            // the new row's key.
+            // Insert returns the new row's key, which is the ID cached here.
             int IDMS = this.Insert(marriageStatus);
             marriageStatusLookup[IDMS] = status;
             marriageStatusDictionary[status] = IDMS;
@@ -731,8 +750,7 @@ namespace FamiliesSync
 
             CPRelationship cpRelationship = new CPRelationship();
             cpRelationship.CPRelation = relationship;
-            // As with statuses, the cached ID is the count returned by Insert, not the
-            // AutoIncrement key.
+            // As with statuses, the cached ID is the new key returned by Insert.
             int IDCP = this.Insert(cpRelationship);
             cpRelationshipLookup[IDCP] = relationship;
             cpRelationshipDictionary[relationship] = IDCP;
@@ -891,7 +909,8 @@ namespace FamiliesSync
             Video,
             Document,
             Url,
-            Unknown
+            Unknown,
+            Folder
         }
 
         /// <summary>
@@ -1050,8 +1069,7 @@ namespace FamiliesSync
 
             SourceType sourceType = new SourceType();
             sourceType.SrcType = type;
-            // Same pattern as the other lookups: the cached ID is the row count returned by
-            // Insert.
+            // Same pattern as the other lookups: the cached ID is the new key returned by Insert.
             int IDST = this.Insert(sourceType);
             sourceTypeLookup[IDST] = type;
             sourceTypesDictionary[type] = IDST;

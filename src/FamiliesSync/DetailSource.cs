@@ -5,6 +5,7 @@ namespace FamiliesSync
     /// <summary>
     /// Detail source info.
     /// </summary>
+    [SQLite.Table("tblSX")]
     public class DetailSource
     {
         [SQLite.PrimaryKey, SQLite.AutoIncrement]

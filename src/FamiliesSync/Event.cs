@@ -7,6 +7,7 @@ namespace FamiliesSync
     /// database.
     /// </summary>
     [System.Serializable]
+    [SQLite.Table("tblER")]
     public class Event
     {
         /// <summary>

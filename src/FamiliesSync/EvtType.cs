@@ -2,6 +2,7 @@ using System;
 
 namespace FamiliesSync
 {
+    [SQLite.Table("tblET")]
     public class EvtType
     {
         /// <summary>

@@ -51,7 +51,7 @@ namespace FamiliesSync
         /// fields, so this must not run twice at the same time.
         /// </summary>
         public static string Convert(Form1 f1, int resolution, string inputFile, string outputFile, bool readOnly, 
-            SpecialsDialogForm.UpdateProgressDelegate updateProgress)
+            UpdateProgressDelegate updateProgress)
         {
             familyFileFolder = Path.GetDirectoryName(inputFile);
             cancelled = false;

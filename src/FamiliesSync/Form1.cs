@@ -7,11 +7,276 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using Mono.Zeroconf;
 
 
 namespace FamiliesSync
 {
+    /// <summary>
+    /// The main window. It runs the converters on its own thread: SetLabelAction and the progress
+    /// delegate let the window repaint and carry the user's Cancel back to them.
+    /// </summary>
+    public partial class Form1 : Form
+    {
+        /// <summary>
+        /// This build is not the GedFamilies edition.
+        /// </summary>
+        public static readonly bool IsGedFamilies = false;
+
+        /// <summary>
+        /// Where Legacy 6 and 7 keep the user's options in the registry.
+        /// </summary>
+        private const string LegacyUserKey = @"Software\VB and VBA Program Settings\Legacy\Options";
+
+        public Settings settings;
+        private bool cancelRequested;
+        private bool skipMediaPrompt;
+
+        public Form1()
+        {
+            InitializeComponent();
+            settings = new Settings();
+            if (settings.UpgradeRequired)
+            {
+                settings.Upgrade();
+                settings.UpgradeRequired = false;
+                settings.Save();
+            }
+            checkBoxReadOnly.Checked = settings.LastReadOnly;
+        }
+
+        /// <summary>
+        /// Name of the Legacy 6/7 user option that holds the default picture folder.
+        /// </summary>
+        public string DefaultPicturePath
+        {
+            get { return "DefaultPicturePath"; }
+        }
+
+        /// <summary>
+        /// Reads a Legacy 6/7 user option; null where there is none.
+        /// </summary>
+        public string GetUserSetting(string name)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(LegacyUserKey))
+            {
+                return key == null ? null : key.GetValue(name) as string;
+            }
+        }
+
+        public void LogMessage(string message)
+        {
+            textBoxLog.AppendText(message + Environment.NewLine);
+        }
+
+        /// <summary>
+        /// Shows what the converter is doing and lets the window handle its messages. Returns true
+        /// once the user has pressed Cancel.
+        /// </summary>
+        public bool SetLabelAction(string text)
+        {
+            labelAction.Text = text;
+            Application.DoEvents();
+            return cancelRequested;
+        }
+
+        private bool UpdateProgress(int progress)
+        {
+            progressBar.Value = Math.Max(0, Math.Min(100, progress));
+            Application.DoEvents();
+            return cancelRequested;
+        }
+
+        /// <summary>
+        /// Converts a Legacy family file (.fdb) or a GEDCOM file (.ged) to the SQLite file for the
+        /// device and gives the converter's summary line.
+        /// </summary>
+        public string ConvertToDevice(string inputFile, string outputFile)
+        {
+            int resolution = settings.MaxPictureResolution == Settings.Resolution.Auto ? 1024 : (int)settings.MaxPictureResolution;
+            if (Path.GetExtension(inputFile).Equals(".ged", StringComparison.OrdinalIgnoreCase))
+            {
+                return GedToSqlite.Convert(this, resolution, inputFile, outputFile, checkBoxReadOnly.Checked, UpdateProgress);
+            }
+            return FdbToSqlite.Convert(this, resolution, inputFile, outputFile, checkBoxReadOnly.Checked, UpdateProgress);
+        }
+
+        /// <summary>
+        /// Converts a SQLite file from the device back to a Legacy family file (.fdb) or a GEDCOM
+        /// file (.ged), as the output name says, and gives the converter's summary line.
+        /// </summary>
+        public string ConvertFromDevice(string inputFile, string outputFile)
+        {
+            if (Path.GetExtension(outputFile).Equals(".ged", StringComparison.OrdinalIgnoreCase))
+            {
+                return SqliteToGed.Convert(this, inputFile, outputFile, UpdateProgress);
+            }
+            return SqliteToFdb.Convert(this, inputFile, outputFile, UpdateProgress);
+        }
+
+        /// <summary>
+        /// The settings screen: the grid shows the settings, which are saved when it closes.
+        /// </summary>
+        public Form CreateSettingsForm()
+        {
+            Form form = new Form();
+            form.Text = "Families Sync - Settings";
+            form.ClientSize = new Size(560, 600);
+            form.StartPosition = FormStartPosition.CenterParent;
+            FSPropertyGrid grid = new FSPropertyGrid();
+            grid.Dock = DockStyle.Fill;
+            form.Controls.Add(grid);
+            grid.SelectedObject = settings;
+            form.FormClosed += delegate { settings.Save(); };
+            return form;
+        }
+
+        private void buttonToDevice_Click(object sender, EventArgs e)
+        {
+            if (!PromptSeparateMediaTable())
+            {
+                return;
+            }
+            using (OpenFileDialog open = new OpenFileDialog())
+            using (SaveFileDialog save = new SaveFileDialog())
+            {
+                open.Title = "Family file to transfer to the device";
+                open.Filter = "Legacy family files (*.fdb)|*.fdb|GEDCOM files (*.ged)|*.ged";
+                open.FilterIndex = settings.DefaultFilterIndex;
+                open.InitialDirectory = settings.SourcePath;
+                open.FileName = Path.GetFileName(settings.LastSourceFamilyFilename);
+                if (open.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                save.Title = "SQLite file for the device";
+                save.Filter = "SQLite files (*.sqlite)|*.sqlite";
+                save.InitialDirectory = settings.SQLitePath;
+                save.FileName = Path.GetFileNameWithoutExtension(open.FileName) + ".sqlite";
+                if (save.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                settings.DefaultFilterIndex = open.FilterIndex;
+                settings.SourcePath = Path.GetDirectoryName(open.FileName);
+                settings.LastSourceFamilyFilename = open.FileName;
+                settings.SQLitePath = Path.GetDirectoryName(save.FileName);
+                settings.LastSQLiteFilename = save.FileName;
+                settings.LastReadOnly = checkBoxReadOnly.Checked;
+                settings.Save();
+                RunConversion(delegate { return ConvertToDevice(open.FileName, save.FileName); });
+            }
+        }
+
+        private void buttonFromDevice_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog open = new OpenFileDialog())
+            using (SaveFileDialog save = new SaveFileDialog())
+            {
+                open.Title = "SQLite file from the device";
+                open.Filter = "SQLite files (*.sqlite)|*.sqlite";
+                open.InitialDirectory = settings.SQLitePath;
+                open.FileName = Path.GetFileName(settings.LastSQLiteFilename);
+                if (open.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                save.Title = "Family file to write";
+                save.Filter = "Legacy family files (*.fdb)|*.fdb|GEDCOM files (*.ged)|*.ged";
+                save.FilterIndex = settings.DefaultFilterIndex;
+                save.InitialDirectory = settings.DestinationPath;
+                save.FileName = Path.GetFileNameWithoutExtension(open.FileName) + settings.FilenameSuffix;
+                if (save.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                settings.SQLitePath = Path.GetDirectoryName(open.FileName);
+                settings.LastSQLiteFilename = open.FileName;
+                settings.DestinationPath = Path.GetDirectoryName(save.FileName);
+                settings.LastDestinationFamilyFilename = save.FileName;
+                settings.Save();
+                RunConversion(delegate { return ConvertFromDevice(open.FileName, save.FileName); });
+            }
+        }
+
+        private void buttonSettings_Click(object sender, EventArgs e)
+        {
+            using (Form form = CreateSettingsForm())
+            {
+                form.ShowDialog(this);
+            }
+        }
+
+        private void buttonCancel_Click(object sender, EventArgs e)
+        {
+            cancelRequested = true;
+        }
+
+        /// <summary>
+        /// Documents, audio and video need the separate media table: where one of them is to be
+        /// copied without it, the user may enable it, go to the settings screen or stop.
+        /// </summary>
+        private bool PromptSeparateMediaTable()
+        {
+            if (settings.SeparateMediaTable || skipMediaPrompt || !(settings.CopyDocuments || settings.CopyAudio || settings.CopyVideo))
+            {
+                return true;
+            }
+            using (FormPromptSingleImageTable prompt = new FormPromptSingleImageTable())
+            {
+                DialogResult result = prompt.ShowDialog(this);
+                skipMediaPrompt = prompt.Disabled;
+                if (result == DialogResult.OK)
+                {
+                    settings.SeparateMediaTable = true;
+                    settings.Save();
+                    return true;
+                }
+                if (result == DialogResult.Yes)
+                {
+                    buttonSettings_Click(this, EventArgs.Empty);
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Runs one conversion with the buttons locked and Cancel enabled, and logs its summary line
+        /// or the message of what it threw.
+        /// </summary>
+        private void RunConversion(Func<string> conversion)
+        {
+            cancelRequested = false;
+            buttonToDevice.Enabled = buttonFromDevice.Enabled = buttonSettings.Enabled = false;
+            buttonCancel.Enabled = true;
+            progressBar.Value = 0;
+            try
+            {
+                string summary = conversion();
+                LogMessage(summary ?? "Transfer was cancelled by user");
+            }
+            catch (Exception ex)
+            {
+                LogMessage(ex.Message);
+            }
+            finally
+            {
+                labelAction.Text = "";
+                buttonToDevice.Enabled = buttonFromDevice.Enabled = buttonSettings.Enabled = true;
+                buttonCancel.Enabled = false;
+            }
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            settings.LastReadOnly = checkBoxReadOnly.Checked;
+            settings.Save();
+            base.OnFormClosed(e);
+        }
+    }
+
     public class SqliteToFdb
     {
         /// <summary>

@@ -1,5 +1,6 @@
 namespace FamiliesSync
 {
+    [SQLite.Table("tblHR")]
     public class HRSettingItem
     {
         [SQLite.PrimaryKey]

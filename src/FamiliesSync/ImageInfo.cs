@@ -6,6 +6,7 @@ namespace FamiliesSync
     /// One gallery entry. IDType says which kind of record IDIR points at, so IDIR alone does not
     /// identify an owner.
     /// </summary>
+    [SQLite.Table("tblBR")]
     public class ImageInfo
     {
         /// <summary>
@@ -74,6 +75,7 @@ namespace FamiliesSync
         public ThumbnailBlob() { }
     }
 
+    [SQLite.Table("Images")]
     public class ImageRecord
     {
         [SQLite.PrimaryKey]

@@ -56,7 +56,7 @@ namespace FamiliesSync
                 {
                     // A document that contains a DTD throws here and ends up in the catch.
                     reader.DtdProcessing = DtdProcessing.Prohibit;
-                    XmlSerializer serializer = new XmlSerializer(typeof(Settings));
+                    XmlSerializer serializer = new XmlSerializer(typeof(LegacySettings));
 
                     settings = (LegacySettings)serializer.Deserialize(reader);
                 }
@@ -73,7 +73,7 @@ namespace FamiliesSync
         /// <summary>
         /// Writes to the same settings.xml path that Read uses, overwriting it as UTF-8.
         /// </summary>
-        static public void Write(Settings settings)
+        static public void Write(LegacySettings settings)
         {
             try
             {
@@ -82,7 +82,7 @@ namespace FamiliesSync
                 string fileName = Path.Combine(path, "settings.xml");
                 using (XmlTextWriter writer = new XmlTextWriter(fileName, Encoding.UTF8))
                 {
-                    XmlSerializer serializer = new XmlSerializer(typeof(Settings));
+                    XmlSerializer serializer = new XmlSerializer(typeof(LegacySettings));
                     serializer.Serialize(writer, settings);
                 }
             }

@@ -1,5 +1,6 @@
 namespace FamiliesSync
 {
+    [SQLite.Table("tblSR")]
     public class MasterSource
     {
         [SQLite.PrimaryKey] public int IDSR { get; set; }

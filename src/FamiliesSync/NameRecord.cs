@@ -6,6 +6,7 @@ namespace FamiliesSync
     /// <summary>
     /// A name row linked to a surname through IDNR and to a person through IDIR.
     /// </summary>
+    [SQLite.Table("tblNX")]
     public class NameRecord
     {
         [SQLite.AutoIncrement]

@@ -20,6 +20,7 @@ namespace FamiliesSync
     /// Birth, Chris, Death and Buried each have a date number, a date text, a place ID, an author
     /// ID and a note.
     /// </summary>
+    [SQLite.Table("tblIR")]
     public class Person
     {
         [SQLite.PrimaryKey]

@@ -1,5 +1,6 @@
 namespace FamiliesSync
 {
+    [SQLite.Table("tblST")]
     public class SourceType
     {
         /// <summary>

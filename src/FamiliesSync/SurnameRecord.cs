@@ -1,5 +1,6 @@
 namespace FamiliesSync
 {
+    [SQLite.Table("tblNR")]
     public class SurnameRecord
     {
         /// <summary>

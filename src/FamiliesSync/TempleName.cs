@@ -1,5 +1,6 @@
 namespace FamiliesSync
 {
+    [SQLite.Table("tblTR")]
     public class TempleName
     {
         [SQLite.PrimaryKey]
