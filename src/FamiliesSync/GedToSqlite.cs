@@ -325,7 +325,7 @@ namespace FamiliesSync {
 						AddDetailSources(str, person.IDIR, Database.IdType.Name);
 					}
 
-					person.Gender = g.Sex == Gedcom.Common.Sex.Male ? 0 : g.Sex == Gedcom.Common.Sex.Female ? 1 : 2;
+					person.Gender = (byte)(g.Sex == Gedcom.Common.Sex.Male ? 0 : g.Sex == Gedcom.Common.Sex.Female ? 1 : 2);
 
 					if (g.UserDefinedIDs.Count > 0)
 						person.UserRef = ((GedcomRecord)g.UserDefinedIDs[0]).Data;
