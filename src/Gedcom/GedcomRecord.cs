@@ -111,7 +111,10 @@ namespace Gedcom {
     /// Lines in order, also found by Id.
     /// </summary>
     public class GedcomRecordList : Collection<GedcomRecord> {
-        private readonly Dictionary<string, GedcomRecord> ids = new Dictionary<string, GedcomRecord>();
+        /// <summary>
+        /// Made at the first line with an Id: lines below records have none.
+        /// </summary>
+        private Dictionary<string, GedcomRecord> ids;
 
         /// <summary>
         /// The first line with this Id, or null.
@@ -119,7 +122,7 @@ namespace Gedcom {
         public GedcomRecord this[string id] {
             get {
                 GedcomRecord record;
-                return ids.TryGetValue(id, out record) ? record : null;
+                return ids != null && ids.TryGetValue(id, out record) ? record : null;
             }
         }
 
@@ -145,8 +148,11 @@ namespace Gedcom {
 
         protected override void InsertItem(int index, GedcomRecord item) {
             base.InsertItem(index, item);
-            if (item.Id != "" && !ids.ContainsKey(item.Id)) {
-                ids[item.Id] = item;
+            if (item.Id != "") {
+                ids = ids ?? new Dictionary<string, GedcomRecord>();
+                if (!ids.ContainsKey(item.Id)) {
+                    ids[item.Id] = item;
+                }
             }
         }
     }
