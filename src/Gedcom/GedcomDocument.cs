@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -21,7 +22,7 @@ namespace Gedcom {
         /// <summary>
         /// Level, optional @id@, tag and the value after one delimiter.
         /// </summary>
-        private static readonly Regex lineRegex = new Regex(@"^\s*(\d+)[ \t]+(?:(@[^@]+@)[ \t]+)?([^ \t]+)(?:[ \t](.*))?$");
+        private static readonly Regex lineRegex = new Regex(@"^\s*(\d{1,2})[ \t]+(?:(@[^@]+@)[ \t]+)?([^ \t]+)(?:[ \t](.*))?$");
 
         private readonly Dictionary<string, GedcomRecordList> recordsByTag = new Dictionary<string, GedcomRecordList>();
 
@@ -75,7 +76,7 @@ namespace Gedcom {
                         continue;
                     }
                     // A level that skips levels is taken as one below the last line.
-                    int level = System.Math.Min(int.Parse(match.Groups[1].Value), lastAtLevel.Count);
+                    int level = Math.Min(int.Parse(match.Groups[1].Value), lastAtLevel.Count);
                     string tag = match.Groups[3].Value;
                     string value = match.Groups[4].Value;
                     GedcomRecord parent = level == 0 ? null : lastAtLevel[level - 1];
