@@ -124,7 +124,7 @@ namespace FamiliesSync
             Form form = new Form();
             form.Text = "Families Sync - Settings";
             form.ClientSize = new Size(560, 600);
-            form.StartPosition = FormStartPosition.CenterParent;
+            form.StartPosition = FormStartPosition.CenterScreen;
             FSPropertyGrid grid = new FSPropertyGrid();
             grid.Dock = DockStyle.Fill;
             form.Controls.Add(grid);
