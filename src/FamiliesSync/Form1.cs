@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Data.OleDb;
 using System.Data.SQLite;
@@ -42,8 +43,15 @@ namespace FamiliesSync
             {
                 settings.Upgrade();
                 settings.UpgradeRequired = false;
-                settings.Save();
             }
+            // Mono saves a setting that still holds its default as an empty value, so each one is
+            // marked as set to the value it holds.
+            foreach (SettingsProperty property in settings.Properties)
+            {
+                object value = settings[property.Name];
+                settings.PropertyValues[property.Name].PropertyValue = value;
+            }
+            settings.Save();
             checkBoxReadOnly.Checked = settings.LastReadOnly;
         }
 
