@@ -31,6 +31,9 @@ namespace FamiliesSync
         /// </summary>
         private const string LegacyUserKey = @"Software\VB and VBA Program Settings\Legacy\Options";
 
+        private const string FamilyFileFilter = "Legacy family files (*.fdb)|*.fdb|GEDCOM files (*.ged)|*.ged";
+        private const string SqliteFileFilter = "SQLite files (*.sqlite)|*.sqlite";
+
         public Settings settings;
         private bool cancelRequested;
         private bool skipMediaPrompt;
@@ -151,7 +154,7 @@ namespace FamiliesSync
             using (SaveFileDialog save = new SaveFileDialog())
             {
                 open.Title = "Family file to transfer to the device";
-                open.Filter = "Legacy family files (*.fdb)|*.fdb|GEDCOM files (*.ged)|*.ged";
+                open.Filter = FamilyFileFilter;
                 open.FilterIndex = settings.DefaultFilterIndex;
                 open.InitialDirectory = settings.SourcePath;
                 open.FileName = Path.GetFileName(settings.LastSourceFamilyFilename);
@@ -160,7 +163,7 @@ namespace FamiliesSync
                     return;
                 }
                 save.Title = "SQLite file for the device";
-                save.Filter = "SQLite files (*.sqlite)|*.sqlite";
+                save.Filter = SqliteFileFilter;
                 save.InitialDirectory = settings.SQLitePath;
                 save.FileName = Path.GetFileNameWithoutExtension(open.FileName) + ".sqlite";
                 if (save.ShowDialog(this) != DialogResult.OK)
@@ -184,7 +187,7 @@ namespace FamiliesSync
             using (SaveFileDialog save = new SaveFileDialog())
             {
                 open.Title = "SQLite file from the device";
-                open.Filter = "SQLite files (*.sqlite)|*.sqlite";
+                open.Filter = SqliteFileFilter;
                 open.InitialDirectory = settings.SQLitePath;
                 open.FileName = Path.GetFileName(settings.LastSQLiteFilename);
                 if (open.ShowDialog(this) != DialogResult.OK)
@@ -192,7 +195,7 @@ namespace FamiliesSync
                     return;
                 }
                 save.Title = "Family file to write";
-                save.Filter = "Legacy family files (*.fdb)|*.fdb|GEDCOM files (*.ged)|*.ged";
+                save.Filter = FamilyFileFilter;
                 save.FilterIndex = settings.DefaultFilterIndex;
                 save.InitialDirectory = settings.DestinationPath;
                 save.FileName = Path.GetFileNameWithoutExtension(open.FileName) + settings.FilenameSuffix;
