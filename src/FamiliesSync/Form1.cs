@@ -413,7 +413,7 @@ namespace FamiliesSync
                             new SQLiteCommand (
                                 "SELECT * FROM Images LIMIT 1",
                                 connection);
-                        testCommand.ExecuteReader();
+                        testCommand.ExecuteReader().Close();
                         separateImageTable = true;
                     } catch (Exception) {
                         separateImageTable = false;

@@ -105,6 +105,11 @@ namespace FamiliesSync.Tests
             Assert.Equal(pictures, Scalar(back, "SELECT PicPath FROM tblBP WHERE IDBP = 1"));
             // The converter's own FAMILIES_ settings stay behind.
             Assert.Equal("LegacyVer,Version", Scalar(back, "SELECT group_concat(Item) FROM tblHR"));
+
+            // The family file that came back goes to the same device file again.
+            summary = form1.ConvertToDevice(back, sqlite);
+            Assert.StartsWith("0 errors, 2 individuals, 1 families, 1 pictures", summary);
+            Assert.Equal("Mary", Scalar(sqlite, "SELECT GivenName FROM tblIR WHERE IDIR = 2"));
         }
 
         [Fact]
