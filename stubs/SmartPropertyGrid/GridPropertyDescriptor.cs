@@ -33,6 +33,15 @@ namespace VisualHint.SmartPropertyGrid
         {
             return _properties;
         }
+
+        /// <summary>
+        /// The descriptor itself: Mono's grid puts the owner it is given in place of its selected
+        /// object, and shows that object's own properties the next time it refreshes.
+        /// </summary>
+        public override object GetPropertyOwner(PropertyDescriptor pd)
+        {
+            return this;
+        }
     }
 
     /// <summary>

@@ -23,14 +23,30 @@ namespace FamiliesSync.Tests
                 screen.Show();
                 Application.DoEvents();
                 PropertyGrid grid = screen.Controls[0].Controls.OfType<PropertyGrid>().Single();
-                GridItem root = grid.SelectedGridItem;
-                while (root.Parent != null)
-                    root = root.Parent;
-                List<GridItem> categories = root.GridItems.Cast<GridItem>().ToList();
+                List<GridItem> categories = Categories(grid);
                 Assert.Equal(new[] { "General", "Media" }, categories.Select(c => c.Label.Trim('\u200B')));
                 GridItem first = categories[0].GridItems.Cast<GridItem>().First();
                 Assert.Equal("Device Types", first.Label.Trim('\u200B'));
                 Assert.Equal("The device types to be synced", first.PropertyDescriptor.Description);
+
+                // A folder chosen with the row's modal editor, as the grid's "…" button runs it.
+                string folder = System.IO.Path.GetTempPath().TrimEnd('/');
+                settings.LegacyPath = folder;
+                GridItem path = categories[0].GridItems.Cast<GridItem>().Single(i => i.PropertyDescriptor.Name == "LegacyPath");
+                grid.SelectedGridItem = path;
+                Timer answer = new Timer { Interval = 200 };
+                answer.Tick += delegate
+                {
+                    Form browser = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Browse For Folder");
+                    browser?.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                };
+                answer.Start();
+                Control view = Descendants(grid).Single(c => c is System.Windows.Forms.Design.IWindowsFormsEditorService);
+                path.GetType().GetMethod("EditValue").Invoke(path, new object[] { view });
+                answer.Dispose();
+                Assert.Equal(folder, settings.LegacyPath);
+                categories = Categories(grid);
+                Assert.Equal(new[] { "General", "Media" }, categories.Select(c => c.Label.Trim('\u200B')));
 
                 settings.DeviceTypes = Settings.DeviceType.Android;
                 Edit(grid, categories, "DeviceTypes", (Settings.DeviceType) 0);
@@ -51,6 +67,19 @@ namespace FamiliesSync.Tests
                 Assert.True(settings.CopyDocuments);
                 Assert.Empty(CloseTips(screen));
             }
+        }
+
+        private static List<GridItem> Categories(PropertyGrid grid)
+        {
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            return root.GridItems.Cast<GridItem>().ToList();
+        }
+
+        private static IEnumerable<Control> Descendants(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
 
         private static void Edit(PropertyGrid grid, List<GridItem> categories, string name, object value)
