@@ -32,7 +32,7 @@ namespace FamiliesSync.Tests
                 // A folder chosen with the row's modal editor, as the grid's "…" button runs it.
                 string folder = System.IO.Path.GetTempPath().TrimEnd('/');
                 settings.LegacyPath = folder;
-                GridItem path = categories[0].GridItems.Cast<GridItem>().Single(i => i.PropertyDescriptor.Name == "LegacyPath");
+                GridItem path = Row(categories, "LegacyPath");
                 grid.SelectedGridItem = path;
                 Timer answer = new Timer { Interval = 200 };
                 answer.Tick += delegate
@@ -82,9 +82,14 @@ namespace FamiliesSync.Tests
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
 
+        private static GridItem Row(List<GridItem> categories, string name)
+        {
+            return categories.SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.PropertyDescriptor.Name == name);
+        }
+
         private static void Edit(PropertyGrid grid, List<GridItem> categories, string name, object value)
         {
-            GridItem item = categories.SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.PropertyDescriptor.Name == name);
+            GridItem item = Row(categories, name);
             grid.SelectedGridItem = item;
             item.PropertyDescriptor.SetValue(grid.SelectedObject, value);
         }
