@@ -222,10 +222,10 @@ namespace FamiliesSync
             {
                 if (ur.TableName == "tblBR")
                 {
-                    // Only media rows with an IDIR link type below 5 or equal to 30 are kept.
+                    // Only media rows with an IDType below 5 or equal to 30 are kept.
                     // These match the person, birth, baptism, death, burial and event values of
                     // MediaIdType.
-                    List<ImageInfo> images = Query<ImageInfo>("SELECT * FROM tblBR WHERE IDBR = ? AND (IDIR < 5 OR IDIR = 30)", ur.KeyValue).ToList();
+                    List<ImageInfo> images = Query<ImageInfo>("SELECT * FROM tblBR WHERE IDBR = ? AND (IDType < 5 OR IDType = 30)", ur.KeyValue).ToList();
                     foreach (ImageInfo image in images)
                     {
                         if (!idirs.Contains(image.IDIR))
@@ -484,9 +484,9 @@ namespace FamiliesSync
         {
             DateTime now = DateTime.Now;
             // Packs the date as yyyymmdd, e.g. 5 March 2024 gives 2024*10000 + 3*100 + 5 =
-            // 20240305. The "hh" format is the 12-hour clock with no AM/PM marker.
+            // 20240305. The "HH" format is the 24-hour clock.
             couple.Updated = now.Year * 10000 + now.Month * 100 + now.Day;
-            couple.UpdatedTime = now.ToString("hh:mm");
+            couple.UpdatedTime = now.ToString("HH:mm");
             // Update matches the row on the ID primary key, not on IDMR.
             this.Update(couple);
             return couple;

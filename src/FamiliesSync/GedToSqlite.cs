@@ -64,7 +64,13 @@ namespace FamiliesSync {
 			okDocuments = 0;
 			okAudio = 0;
 			mediaItems = 0;
+			okVideo = 0;
 			errors = 0;
+			nextMediaId = 1;
+			nextIDAR = 1;
+			nextIDMR = 1;
+			initialIDIR = 0;
+			usedIDSRs.Clear();
 			gedFile = inputFile;
 
 			string char8 = null;
@@ -187,7 +193,7 @@ namespace FamiliesSync {
 				foreach (GedcomIndividualRecord r in document.IndividualRecords) {
 					string tag = r.Id;
 					int id = r.GetId();
-					if (id <= 0 || tagDictionary.ContainsKey(tag)) {
+					if (id <= 0 || tagDictionary.ContainsValue(id)) {
 						id = 0;
 					}
 					else if (id > maxId) {
@@ -206,7 +212,7 @@ namespace FamiliesSync {
 					GedcomFamilyRecord r = (GedcomFamilyRecord)document.FamilyRecords[i];
 					string tag = r.Id;
 					int id = r.GetId();
-					if (id <= 0 || tagDictionary.ContainsKey(tag)) {
+					if (id <= 0 || tagDictionary.Any(t => t.Value == id && document.FamilyRecords[t.Key] != null)) {
 						id = 0;
 					}
 					else if (id > maxId) {
@@ -509,7 +515,7 @@ namespace FamiliesSync {
 					if (husbands.Count > 1) {
 						gedcomRecordWife = husbands[1];
 					}
-					else if (wives.Count == 1) {
+					else if (wives.Count == 1 || (wives.Count > 1 && husbands.Count == 1)) {
 						gedcomRecordWife = wives[0];
 					}
 					else if (wives.Count > 1) {
@@ -524,8 +530,8 @@ namespace FamiliesSync {
 						couple.HusbSurname = husband.Surname;
 						couple.HusbBirthSD = husband.BirthSD;
 						GedcomRecord pref = gedcomRecordHusband.ChildRecords.GetLineByTag("_PREF");
-						if (pref != null && pref.Data == "Y" && couple.IDIRWife != 0) {
-							Person wife = db.GetPerson(couple.IDIRWife);
+						if (pref != null && pref.Data == "Y" && gedcomRecordWife != null && tagDictionary.ContainsKey(gedcomRecordWife.XRefId)) {
+							Person wife = db.GetPerson(tagDictionary[gedcomRecordWife.XRefId]);
 							if (wife != null) {
 								wife.IDMRPref = couple.IDMR;
 								db.Update(wife);
@@ -659,7 +665,7 @@ namespace FamiliesSync {
 								foreach (GedcomRecord pedi in fams.ChildRecords) {
 									if (pedi.Tag == "PEDI" || pedi.Tag == "_PEDI") {
 										if (!string.IsNullOrEmpty(pedi.Data)) {
-											string data = pedi.Data;
+											string data = pedi.Data.ToLower();
 											// Child relations can be "father" "mother" or both
 											bool father = false;
 											bool mother = false;
@@ -675,27 +681,27 @@ namespace FamiliesSync {
 											}
 											// Child relations can also be "Adopted" "Biological" "Foster" "Sealing" "Step" "De Facto" "Illegitimate" or none
 											int idcp = 0;
-											if (data.Contains("Adopted")) {
+											if (data.Contains("adopted")) {
 												idcp = db.GetCPRelationshipId("Adopted");
 											}
-											else if (data.Contains("Birt")) {
+											else if (data.Contains("birt")) {
 												idcp = db.GetCPRelationshipId("Biological");
 											}
-											else if (data.Contains("Foster")) {
+											else if (data.Contains("foster")) {
 												idcp = db.GetCPRelationshipId("Foster");
 											}
-											else if (data.Contains("Sealing")) {
+											else if (data.Contains("sealing")) {
 												idcp = db.GetCPRelationshipId("Sealing");
 												father = true;
 												mother = true;
 											}
-											else if (data.Contains("Step")) {
+											else if (data.Contains("step")) {
 												idcp = db.GetCPRelationshipId("Step");
 											}
-											else if (data.Contains("De Facto")) {
+											else if (data.Contains("de facto")) {
 												idcp = db.GetCPRelationshipId("De Facto");
 											}
-											else if (data.Contains("Illegitimate")) {
+											else if (data.Contains("illegitimate")) {
 												idcp = db.GetCPRelationshipId("Illegitimate");
 												father = true;
 												mother = true;
@@ -733,11 +739,11 @@ namespace FamiliesSync {
 						for (int j = 0; j < couples.Count; j++) {
 							var c = couples[j];
 							if (c.IDIRHusb == person.IDIR) {
-								c.HusbPrefMar = 1;
+								c.HusbPrefMar = (byte)(c.IDMR == person.IDMRPref ? 1 : 0);
 								c.HusbOrder = j;
 							}
 							else if (c.IDIRWife == person.IDIR) {
-								c.WifePrefMar = 1;
+								c.WifePrefMar = (byte)(c.IDMR == person.IDMRPref ? 1 : 0);
 								c.WifeOrder = j;
 							}
 							db.Update(c);
@@ -1338,7 +1344,7 @@ namespace FamiliesSync {
 				string adjFormat = "";
 				// MMM YYYY	
 				if (year < 0) {
-					adjFormat = format.Replace("dd ", "");
+					adjFormat = format.Replace("d ", "");
 					adjFormat = adjFormat.Replace("dd, ", "");
 					adjFormat = adjFormat.Replace("dd/", "");
 					adjFormat = adjFormat.Replace("/dd", "");
@@ -1362,7 +1368,7 @@ namespace FamiliesSync {
 				}
 				// MMM
 				if (year < 0) {
-					adjFormat = adjFormat.Replace("dd ", "");
+					adjFormat = adjFormat.Replace("d ", "");
 					adjFormat = adjFormat.Replace("dd, ", "");
 					adjFormat = adjFormat.Replace("dd/", "");
 					adjFormat = adjFormat.Replace("/dd", "");
@@ -1505,7 +1511,7 @@ namespace FamiliesSync {
 					if (picPref == 0 && m.Id == _photoId)
 						picPref = 1;
 					if (!CheckMediaCopy(mediaType, (byte)idType, picPref))
-						break;
+						continue;
 
 					int imageId = 0;
 					try {
@@ -1660,8 +1666,11 @@ namespace FamiliesSync {
 								image = br.ReadBytes((int)ms.Length);
 							}
 						}
+						if (imageResized != imageToStore)
+							imageResized.Dispose();
 
 						if (imageClip != null) { //use the cropped image to create the thumbnail
+							imageToStore.Dispose();
 							imageToStore = imageClip;
 						}
 						const int thumbSize = 64;
@@ -1670,7 +1679,7 @@ namespace FamiliesSync {
 						float ratio = Math.Max(ratioX, ratioY);
 						width = (int)(imageToStore.Width * ratio);
 						height = (int)(imageToStore.Height * ratio);
-						Image imageThumbnail = imageToStore.GetThumbnailImage(width, height, null, IntPtr.Zero);
+						using (Image imageThumbnail = imageToStore.GetThumbnailImage(width, height, null, IntPtr.Zero))
 						using (MemoryStream ms = new MemoryStream()) {
 							imageThumbnail.Save(ms, ImageFormat.Jpeg);
 							ms.Seek(0, SeekOrigin.Begin);
@@ -1681,6 +1690,9 @@ namespace FamiliesSync {
 					}
 					catch (Exception ex) {
 						throw new Exception(string.Format("Error reformatting picture {0}: {1}", path, ex.Message));
+					}
+					finally {
+						imageToStore.Dispose();
 					}
 				}
 				else if (mediaType != Database.MediaType.Unknown) {

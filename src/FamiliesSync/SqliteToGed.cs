@@ -77,13 +77,15 @@ namespace FamiliesSync {
             families = 0;
             okPictures = 0;
             errors = 0;
+            cancelled = false;
 
 
             db = new Database(inputFile, true);
 
             // Validate database version
             string version = db.GetSetting("Version");
-            if (!version.StartsWith("GED")) {
+            if (version == null || !version.StartsWith("GED")) {
+                db.Dispose();
                 throw new Exception("This file originated from Legacy and cannot be transferred to GEDCOM");
             }
 
@@ -259,6 +261,10 @@ namespace FamiliesSync {
                     families++;
                     form1.SetLabelAction(string.Format("Converting: {0} families, {1} new pictures", families, okPictures - startPictures));
 
+                }
+                // A cancelled transfer writes no file.
+                if (cancelled) {
+                    throw new Exception("Transfer was cancelled by user");
                 }
                 // FFs for couples from people
                 if (changesOnly) {
@@ -558,7 +564,7 @@ namespace FamiliesSync {
             AddSources(eventRecord, db.GetDetailSources(person.IDIR, Database.IdType.Death));
             // addr for death
             AddAddress(eventRecord, person.IDARDeath);
-            AddMedia(eventRecord, person.IDIR, Database.MediaIdType.Baptism);
+            AddMedia(eventRecord, person.IDIR, Database.MediaIdType.Death);
             AddNotes(eventRecord, person.DeathNote, person.IDIR, Database.IdType.Death);
             if (eventRecord.ChildRecords.Count > 0 || !string.IsNullOrEmpty(death)) {
                 individual.ChildRecords.Add(eventRecord);

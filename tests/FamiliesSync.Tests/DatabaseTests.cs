@@ -37,5 +37,20 @@ namespace FamiliesSync.Tests
                 Assert.Equal("GEDCOM 2", new Database(file, false).GetSetting("Version"));
             }
         }
+
+        [Fact]
+        public void MediaChangesCountForTheOwningPersonOnly()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sqlite");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "empty.sqlite"), file);
+            using (Database db = new Database(file, true))
+            {
+                // A picture of person 7, and one of marriage 3, both changed.
+                int person = db.Insert(new ImageInfo { IDIR = 7, IDType = (int)Database.MediaIdType.Person });
+                int marriage = db.Insert(new ImageInfo { IDIR = 3, IDType = (int)Database.MediaIdType.Marriage });
+                db.Execute("INSERT INTO UpdateLog (TableName, Operation, KeyValue, DateTime) VALUES ('tblBR', 1, ?, datetime('now')), ('tblBR', 1, ?, datetime('now'))", person, marriage);
+                Assert.Equal(new[] { 7 }, db.GetChangedPersons(DateTime.Today));
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -25,9 +26,15 @@ namespace FamiliesSync.Tests
 1 DEAT
 2 DATE 1970
 2 PLAC Shelbyville
+2 OBJE
+3 FILE {1}
+3 FORM jpg
 1 OCCU Farmer
 2 PLAC Ogdenville
 1 NOTE @N1@
+1 OBJE
+2 FILE notes.txt
+2 FORM txt
 1 OBJE
 2 FILE {0}
 2 FORM jpg
@@ -37,13 +44,14 @@ namespace FamiliesSync.Tests
 1 NAME Mary /Jones/
 1 SEX F
 1 BIRT
-2 DATE 1902
+2 DATE JUN 1902
 2 PLAC Capital City
 1 FAMS @F1@
 0 @I3@ INDI
 1 NAME Ann /Smith/
 1 SEX F
 1 FAMC @F1@
+2 PEDI adopted
 0 @I4@ INDI
 1 NAME Tom /Smith/
 1 SEX M
@@ -80,6 +88,23 @@ namespace FamiliesSync.Tests
             timer.Start();
         }
 
+        /// <summary>
+        /// GedToSqlite takes empty.sqlite from the program's folder, which here is the test host's.
+        /// </summary>
+        static string ToDevice(Form1 form1, string ged, string sqlite)
+        {
+            string template = Path.Combine(Application.StartupPath, "empty.sqlite");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "empty.sqlite"), template, true);
+            try
+            {
+                return form1.ConvertToDevice(ged, sqlite);
+            }
+            finally
+            {
+                File.Delete(template);
+            }
+        }
+
         [Fact]
         public void GedcomToSqliteAndBack()
         {
@@ -90,24 +115,16 @@ namespace FamiliesSync.Tests
             {
                 bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
+            string grave = Path.Combine(dir, "grave.jpg");
+            File.Copy(picture, grave);
             string ged = Path.Combine(dir, "tree.ged");
-            File.WriteAllText(ged, Ged.Replace("{0}", picture));
+            File.WriteAllText(ged, Ged.Replace("{0}", picture).Replace("{1}", grave));
             string sqlite = Path.Combine(dir, "tree.sqlite");
 
-            // GedToSqlite takes empty.sqlite from the program's folder, which here is the test host's.
-            string template = Path.Combine(Application.StartupPath, "empty.sqlite");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "empty.sqlite"), template, true);
             Form1 form1 = new Form1();
-            string summary;
-            try
-            {
-                summary = form1.ConvertToDevice(ged, sqlite);
-            }
-            finally
-            {
-                File.Delete(template);
-            }
-            Assert.StartsWith("0 errors, 4 individuals, 1 families", summary);
+            // The document before the portrait is not to be copied; the portrait still is.
+            form1.settings.CopyDocuments = false;
+            Assert.StartsWith("0 errors, 4 individuals, 1 families, 2 pictures", ToDevice(form1, ged, sqlite));
 
             using (Database db = new Database(sqlite, false))
             {
@@ -116,6 +133,7 @@ namespace FamiliesSync.Tests
                 Assert.Equal(0, john.Gender);
                 Assert.Equal("Kept the mill", john.Notes);
                 Person mary = db.GetPersons().Single(p => p.GivenName == "Mary");
+                Assert.Equal(19020600, mary.BirthSD);
                 // Each place gets its own key, above the "no place" row 1.
                 int[] places = { john.IDLRBirth, john.IDLRDeath, mary.IDLRBirth };
                 Assert.All(places, id => Assert.True(id > 1));
@@ -126,7 +144,8 @@ namespace FamiliesSync.Tests
                 Assert.Equal(john.IDIR, couple.IDIRHusb);
                 Assert.Equal(mary.IDIR, couple.IDIRWife);
                 Assert.True(couple.IDLRMar > 1 && !places.Contains(couple.IDLRMar));
-                Assert.Equal(2, db.GetChildren(couple.IDMR, out _).Count);
+                Assert.Equal(2, db.GetChildren(couple.IDMR, out List<Child> children).Count);
+                Assert.Equal("Adopted", db.GetCPRelationship(children[0].IDCPDad));
 
                 Event occupation = db.Query<Event>("SELECT * FROM tblER WHERE IDIR = ?", john.IDIR).Single();
                 Assert.Equal("Occupation", db.Query<EvtType>("SELECT * FROM tblET WHERE IDET = ?", occupation.IDET).Single().EventType);
@@ -136,7 +155,7 @@ namespace FamiliesSync.Tests
                 Assert.Equal("p. 12", citation.SrcDetail);
                 Assert.Equal("Parish register", db.GetMasterSources().Single(s => s.IDSR == citation.IDSR).SrcTitle);
 
-                ImageInfo image = db.Query<ImageInfo>("SELECT * FROM tblBR").Single();
+                ImageInfo image = db.Query<ImageInfo>("SELECT * FROM tblBR WHERE IDType = 0").Single();
                 Assert.Equal(john.IDIR, image.IDIR);
                 Assert.Equal("Portrait", image.PicCaption);
                 Assert.Equal(1, db.ExecuteScalar<int>("SELECT count(*) FROM Images WHERE ImageId = ?", image.ImageId));
@@ -148,7 +167,7 @@ namespace FamiliesSync.Tests
             Assert.StartsWith("0 errors, 4 individuals, 1 families", form1.ConvertFromDevice(sqlite, whole));
             string text = File.ReadAllText(whole);
             foreach (string line in new[] { "1 NAME John /Smith/", "1 BIRT", "2 PLAC Springfield", "1 DEAT", "1 OCCU Farmer",
-                "2 PLAC North Haverbrook", "1 CHIL @I4@", "3 PAGE p. 12", "1 TITL Parish register", "Kept the mill", "john.jpg", "0 TRLR" })
+                "2 PLAC North Haverbrook", "1 CHIL @I4@", "3 PAGE p. 12", "1 TITL Parish register", "Kept the mill", "john.jpg", "grave.jpg", "0 TRLR" })
             {
                 Assert.Contains(line, text);
             }
@@ -167,6 +186,21 @@ namespace FamiliesSync.Tests
             Assert.Contains("1 NAME Thomas /Smith/", text);
             Assert.DoesNotContain("Ann", text);
             Assert.DoesNotContain("1 OCCU", text);
+
+            // A cancelled transfer writes no file.
+            string cancelled = Path.Combine(dir, "cancelled.ged");
+            Answer(DialogResult.Yes);
+            Assert.Throws<Exception>(() => SqliteToGed.Convert(form1, sqlite, cancelled, progress => true));
+            Assert.False(File.Exists(cancelled));
+
+            // The changes go to the device as a file of their own, rooted at its first person.
+            string again = Path.Combine(dir, "changes.sqlite");
+            ToDevice(form1, changes, again);
+            using (Database db = new Database(again, false))
+            {
+                Couple head = db.GetMarriage(int.Parse(db.GetSetting("IDMRHead")));
+                Assert.Equal("Thomas", db.GetPerson(head.IDIRHusb).GivenName);
+            }
         }
     }
 }
