@@ -166,7 +166,7 @@ namespace FamiliesSync
 					mes = "InvalidFormat";
 
 				// get error dialog
-				Control ctT = (InPlaceControl as IInPlaceControl).TextBox; // Useful for ToggleEditor
+				Control ctT = (InPlaceControl as IInPlaceControl)?.TextBox; // Useful for ToggleEditor
 				if (ctT == null)
 					ctT = InPlaceControl;
 
@@ -174,9 +174,10 @@ namespace FamiliesSync
 				{
 					// prepare the error message
 					_errorVisualTip.Text = mes;
-					// Builds a regular-style copy of the current tip font each time, so the error
-					// text is never shown bold or italic.
-					_errorVisualTip.Font = new Font(_errorVisualTip.Font, FontStyle.Regular);
+					// Builds a regular-style copy of the tip font once, so the error text is never
+					// shown bold or italic.
+					if (_errorVisualTip.Font.Style != FontStyle.Regular)
+						_errorVisualTip.Font = new Font(_errorVisualTip.Font, FontStyle.Regular);
 					_errorVisualTip.Title = e.PropertyEnum.Property.DisplayName;
 					// relates the property to the tip
 					_errorVtp.SetVisualTip(e.PropertyEnum, _errorVisualTip);

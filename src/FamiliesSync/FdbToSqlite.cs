@@ -74,7 +74,7 @@ namespace FamiliesSync
 
             // CreateFile makes an empty file, replacing any file already at this path.
             SQLiteConnection.CreateFile(outputFile);
-            var conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + inputFile +
+            using var conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + inputFile +
                                             "; Persist Security Info=False;");
 
             if (form1.settings.Tracing) form1.LogMessage("Converting file " + inputFile);
@@ -86,6 +86,7 @@ namespace FamiliesSync
                 dread = cmd.ExecuteReader();
                 dread.Read();
                 fileVersion = (string)dread["Setting"];
+                dread.Dispose();
                 // Only versions 6 to 9 are accepted. Any read failure, or another version, leaves
                 // fileVersion as "Unknown", so the checks on its first character below treat it
                 // like an older version.
@@ -110,6 +111,7 @@ namespace FamiliesSync
                     dread = cmd.ExecuteReader();
                     dread.Read();
                     defaultMediaFolder = (string)dread["Setting"];
+                    dread.Dispose();
                     defaultMediaFolder = Replace(defaultMediaFolder, "[MyDocsLFTPath]",
                         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Legacy Family Tree"),
                         StringComparison.InvariantCultureIgnoreCase);
@@ -132,6 +134,7 @@ namespace FamiliesSync
                         string picPath = (string)dread["PicPath"];
                         pathDictionary[idBPPic] = picPath;
                     }
+                    dread.Dispose();
                 }
                 catch (Exception e)
                 {
@@ -191,7 +194,7 @@ namespace FamiliesSync
                         }
                         using (var command = connection.CreateCommand())
                         {
-                            DataTable columns = conn.GetSchema("Columns", names);
+                            DataTable columns = conn.GetSchema("Columns", new string[4]);
                             DataRow[] rights = columns.Select("[TABLE_NAME]='" + tableName + "'");
                             var dict = new Dictionary<string, object>();
                             foreach (DataRow r in rights)
@@ -208,7 +211,7 @@ namespace FamiliesSync
                             sbCreate.Append(String.Format("CREATE TABLE {0} (", tableName));
 
                             int column = 0;
-                            SQLiteCommand rowCommand = connection.CreateCommand();
+                            using SQLiteCommand rowCommand = connection.CreateCommand();
                             rowCommand.CommandType = CommandType.Text;
                             var sbInsertCmd = new StringBuilder();
                             sbInsertCmd.Append(String.Format("INSERT INTO {0} VALUES (", tableName));
@@ -516,15 +519,15 @@ namespace FamiliesSync
                                                         int idBPPic = 0;
                                                         if (picType == (byte)PicType.Picture)
                                                         {
-                                                            idPicFileName = (string)dread["PicName"];
+                                                            idPicFileName = dread["PicName"] as string;
                                                             idBPPic = (int)dread["IDBPPic"];
                                                         }
                                                         else if (picType == (byte)PicType.Url)
-                                                            idPicFileName = (string)dread["PicSoundNameURL"];
+                                                            idPicFileName = dread["PicSoundNameURL"] as string;
                                                         else
                                                         {
-                                                            idPicFileName = (string)dread["PicSoundName"];
-                                                            idPicName = (string)dread["PicName"];
+                                                            idPicFileName = dread["PicSoundName"] as string;
+                                                            idPicName = dread["PicName"] as string;
                                                             idBPPic = (int)dread["IDBPSound"];
                                                         }
 
@@ -639,6 +642,7 @@ namespace FamiliesSync
                                                                                         originalImageBytes = reader.ReadBytes((int)ms.Length);
                                                                                     }
                                                                                 }
+                                                                                image.Dispose();
 
                                                                                 // Create the thumbnail
                                                                                 float scaleX = 64.0f / imageSmall.Width;
@@ -646,7 +650,7 @@ namespace FamiliesSync
                                                                                 float scale = Math.Max(scaleX, scaleY);
                                                                                 actualX = (int)(imageSmall.Width * scale);
                                                                                 actualY = (int)(imageSmall.Height * scale);
-                                                                                Image image2 = imageSmall.GetThumbnailImage(actualX, actualY, null, new IntPtr());
+                                                                                using (Image image2 = imageSmall.GetThumbnailImage(actualX, actualY, null, new IntPtr()))
                                                                                 using (var ms = new MemoryStream())
                                                                                 {
                                                                                     image2.Save(ms, ImageFormat.Jpeg);
@@ -662,6 +666,10 @@ namespace FamiliesSync
                                                                                 throw new Exception(String.Format(
                                                                                     "Error reformatting picture {0}: {1}", mediaPath,
                                                                                     ex.Message));
+                                                                            }
+                                                                            finally
+                                                                            {
+                                                                                imageSmall.Dispose();
                                                                             }
 
                                                                             // These Base64 strings are used only when the media
@@ -786,6 +794,7 @@ namespace FamiliesSync
 
                                             rowCommand.ExecuteNonQuery();
                                         }
+                                        dread.Dispose();
 
                                         // An extra settings row records the read-only choice for
                                         // whatever later reads the SQLite file.

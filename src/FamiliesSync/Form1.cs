@@ -539,7 +539,9 @@ namespace FamiliesSync
                                             object value;
                                             try {
                                                 value = sqlReader [position];
-                                            } catch (Exception) {
+                                            } catch (Exception ex) {
+                                                errors++;
+                                                form1.LogMessage(string.Format("Error reading {0} of table {1}: {2}", columnName, tablename, ex.Message));
                                                 continue;
                                             }
                                             if ((tablename == "tblIR") && (columnName == "IDIR")
@@ -595,6 +597,7 @@ namespace FamiliesSync
                                                         throw new IOException("Picture name points outside the picture folder");
                                                     }
                                                     im.Save(fullName);
+                                                    im.Dispose();
                                                     okPictures++;
                                                 } catch (Exception) {
                                                     errors++;
@@ -680,6 +683,7 @@ namespace FamiliesSync
                                 }
                                 trans.Commit ();
                             } finally {
+                                sqlReader.Close ();
                                 if (trans != null) {
                                     trans.Dispose ();
                                 }

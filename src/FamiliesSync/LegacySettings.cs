@@ -88,7 +88,7 @@ namespace FamiliesSync
             }
             catch (Exception e)
             {
-                string s = e.ToString();
+                throw new Exception(string.Format("Error writing settings: {0}", e.Message), e);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
 using System.Globalization;
@@ -22,7 +23,7 @@ namespace FamiliesSync
         #region static members
 
         // Map resource name (basename of .resx file, for now) to loader object.
-        static Dictionary<string, SR> _loaders = new Dictionary<string, SR>();
+        static ConcurrentDictionary<string, SR> _loaders = new ConcurrentDictionary<string, SR>();
 
         private static SR GetLoader(string resourceName)
         {

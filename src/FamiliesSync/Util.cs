@@ -129,10 +129,12 @@ namespace FamiliesSync
             SHGetFileInfo(sFilename, 0, ref shfileinfo,(uint) Marshal.SizeOf(shfileinfo), SHGFI_ICON | SHGFI_SMALLICON);
             // The icon is cloned so it stays usable after DestroyIcon frees the original handle on
             // the next line.
-            Icon ti = (Icon) System.Drawing.Icon.FromHandle(shfileinfo.hIcon).Clone();
-            // cleanup - you need this to prevent memory leaks
-            DestroyIcon(shfileinfo.hIcon);
-            return ti.ToBitmap();
+            using (Icon ti = (Icon) System.Drawing.Icon.FromHandle(shfileinfo.hIcon).Clone())
+            {
+                // cleanup - you need this to prevent memory leaks
+                DestroyIcon(shfileinfo.hIcon);
+                return ti.ToBitmap();
+            }
         }
     }
 }

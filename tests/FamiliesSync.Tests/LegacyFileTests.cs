@@ -66,6 +66,7 @@ namespace FamiliesSync.Tests
                     graphics.Clear(Color.Red);
                 bitmap.Save(Path.Combine(pictures, "john.png"), ImageFormat.Png);
             }
+            File.WriteAllText(Path.Combine(pictures, "will.txt"), "The will");
 
             string fdb = Path.Combine(folder, "family.fdb");
             File.Copy("new7-0.fdb", fdb);
@@ -82,11 +83,15 @@ namespace FamiliesSync.Tests
             Execute(fdb, "INSERT INTO tblBP (IDBP, PicPath) VALUES (1, @p0)", pictures);
             Execute(fdb, "INSERT INTO tblBR (IDBR, IDIR, IDType, PicType, PicName, IDBPPic, PicPref, IDBPSound) VALUES (1, 1, 0, 0, @p0, 1, 1, 0)",
                 "john.png");
+            // A document with no caption file (PicName null).
+            Execute(fdb, "INSERT INTO tblBR (IDBR, IDIR, IDType, PicType, PicSoundName, IDBPPic, PicPref, IDBPSound) VALUES (2, 1, 0, 3, @p0, 0, 0, 1)",
+                "will.txt");
 
             var form1 = new Form1();
+            form1.settings.CopyDocuments = true;
             string sqlite = Path.Combine(folder, "family.sqlite");
             string summary = form1.ConvertToDevice(fdb, sqlite);
-            Assert.StartsWith("0 errors, 2 individuals, 1 families, 1 pictures", summary);
+            Assert.StartsWith("0 errors, 2 individuals, 1 families, 1 pictures, 1 documents", summary);
             Assert.Equal("<b>Born</b> in York", Scalar(sqlite, "SELECT Notes FROM tblIR WHERE IDIR = 2"));
             Assert.Equal(2L, Scalar(sqlite, "SELECT IDIR FROM tblCR WHERE IDMR = 1 AND OrderX = 1"));
             Assert.Equal("Farmer", Scalar(sqlite, "SELECT [Desc] FROM tblER WHERE IDIR = 1"));
