@@ -190,10 +190,11 @@ namespace FamiliesSync {
 
 				// Ensure that every individual and family has a unique IDIR or IDMR
 				int maxId = 0;
+				HashSet<int> usedIds = new HashSet<int>();
 				foreach (GedcomIndividualRecord r in document.IndividualRecords) {
 					string tag = r.Id;
 					int id = r.GetId();
-					if (id <= 0 || tagDictionary.ContainsValue(id)) {
+					if (id <= 0 || !usedIds.Add(id)) {
 						id = 0;
 					}
 					else if (id > maxId) {
@@ -208,11 +209,12 @@ namespace FamiliesSync {
 					}
 				}
 				maxId = 0;
+				usedIds.Clear();
 				for (int i = 0; i < document.FamilyRecords.Count; i++) {
 					GedcomFamilyRecord r = (GedcomFamilyRecord)document.FamilyRecords[i];
 					string tag = r.Id;
 					int id = r.GetId();
-					if (id <= 0 || tagDictionary.Any(t => t.Value == id && document.FamilyRecords[t.Key] != null)) {
+					if (id <= 0 || !usedIds.Add(id)) {
 						id = 0;
 					}
 					else if (id > maxId) {
