@@ -1,7 +1,7 @@
 namespace Families
 {
     /// <summary>
-    /// Declared in the Families namespace, not FamiliesSync.
+    /// Marriage status lookup row, cached by Database.GetMarriageStatuses.
     /// </summary>
     [SQLite.Table("tblMS")]
     public class MarriageStatus

@@ -61,17 +61,7 @@ namespace FamiliesSync
 
                 // The change log that the GetChanged* methods read. IF NOT EXISTS keeps existing
                 // log rows when the file is opened again.
-                try
-                {
-                    Execute("CREATE TABLE IF NOT EXISTS UpdateLog (Id INTEGER PRIMARY KEY, TableName TEXT, Operation INTEGER, KeyValue INTEGER, DateTime DATE)");
-                }
-                catch (Exception ex)
-                {
-                    // The message is captured only so it can be inspected before the exception is
-                    // rethrown unchanged.
-                    string message = ex.Message;
-                    throw;
-                }
+                Execute("CREATE TABLE IF NOT EXISTS UpdateLog (Id INTEGER PRIMARY KEY, TableName TEXT, Operation INTEGER, KeyValue INTEGER, DateTime DATE)");
             }
         }
 
@@ -133,8 +123,8 @@ namespace FamiliesSync
         /// </returns>
         public List<Person> GetPersons()
         {
-            // IDIR 0 is skipped; the person table appears to keep a non-person row at that ID,
-            // just as the couple table does at IDMR 0.
+            // IDIR 0 is skipped; it is the person table's anchor row, not a person, just as IDMR 0
+            // is in the couple table.
             return Query<Person>("SELECT * FROM tblIR WHERE IDIR != 0").ToList();
         }
 
@@ -191,11 +181,11 @@ namespace FamiliesSync
                     // Only event rows with IDType 0 are kept here, so only events owned by a
                     // person are counted; their IDIR is a person ID.
                     List<Event> events = Query<Event>("SELECT * FROM tblER WHERE IDER = ? AND IDType = 0", ur.KeyValue).ToList();
-                    foreach (Event eventX in events)
+                    foreach (Event evt in events)
                     {
-                        if (!idirs.Contains(eventX.IDIR))
+                        if (!idirs.Contains(evt.IDIR))
                         {
-                            idirs.Add(eventX.IDIR);
+                            idirs.Add(evt.IDIR);
                         }
                     }
                 }
@@ -335,7 +325,6 @@ namespace FamiliesSync
             Execute(strSQL);
 
             // set IR fields
-            DateTime now = DateTime.Now;
             // Fixed default values that every new person record gets.
             person.PPCheck = 1;
             person.PPExclude = "none";
@@ -363,7 +352,7 @@ namespace FamiliesSync
             IEnumerable<SurnameRecord> surnames = Query<SurnameRecord>("SELECT * FROM tblNR WHERE upper(Surname) = ? LIMIT 1", surname.ToUpper());
             if (surnames.Count() > 0)
             {
-                return surnames.ToArray()[0].IDNR;
+                return surnames.First().IDNR;
             }
             SurnameRecord surnameRecord = new SurnameRecord();
             surnameRecord.Surname = surname;
@@ -470,11 +459,11 @@ namespace FamiliesSync
                 // husband and any other gender as wife. MarSD is a sortable date number.
                 if (person.Gender == 0)
                 {
-                    marriagesByDate = Query<Couple>($"SELECT * FROM tblMR WHERE IDIRHusb = ? ORDER BY MarSD", person.IDIR).ToList();
+                    marriagesByDate = Query<Couple>("SELECT * FROM tblMR WHERE IDIRHusb = ? ORDER BY MarSD", person.IDIR).ToList();
                 }
                 else
                 {
-                    marriagesByDate = Query<Couple>($"SELECT * FROM tblMR WHERE IDIRWife = ? ORDER BY MarSD", person.IDIR).ToList();
+                    marriagesByDate = Query<Couple>("SELECT * FROM tblMR WHERE IDIRWife = ? ORDER BY MarSD", person.IDIR).ToList();
                 }
             }
             return marriagesByDate;
@@ -588,8 +577,8 @@ namespace FamiliesSync
                 marriageStatusDictionary = new SortedDictionary<string, int>();
                 marriageStatusLookup = new Dictionary<int, string>();
 
-                IEnumerable<Families.MarriageStatus> statusList = Query<Families.MarriageStatus>("SELECT * FROM tblMS");
-                foreach (Families.MarriageStatus status in statusList)
+                IEnumerable<MarriageStatus> statusList = Query<MarriageStatus>("SELECT * FROM tblMS");
+                foreach (MarriageStatus status in statusList)
                 {
                     marriageStatusDictionary[status.MarStatus] = status.IDMS;
                     marriageStatusLookup[status.IDMS] = status.MarStatus;
@@ -606,8 +595,6 @@ namespace FamiliesSync
         /// </returns>
         public string GetMarriageStatus(int IDMS)
         {
-            // Checks the lookup map and then reads the dictionary; this is valid only because both
-            // are always created together.
             if (marriageStatusLookup == null)
             {
                 GetMarriageStatuses();
@@ -627,6 +614,8 @@ namespace FamiliesSync
         /// </returns>
         public int GetMarriageStatusId(string status)
         {
+            // Checks the lookup map and then reads the dictionary; this is valid only because both
+            // are always created together.
             if (marriageStatusLookup == null)
             {
                 GetMarriageStatuses();
@@ -637,7 +626,7 @@ namespace FamiliesSync
                 return marriageStatusDictionary[status];
             }
 
-            Families.MarriageStatus marriageStatus = new Families.MarriageStatus();
+            MarriageStatus marriageStatus = new MarriageStatus();
             marriageStatus.MarStatus = status;
             // Insert returns the new row's key, which is the ID cached here.
             int IDMS = this.Insert(marriageStatus);
@@ -682,8 +671,7 @@ namespace FamiliesSync
         {
             // Gives the first child row only; a person listed under several marriages has more
             // than one.
-            Child child = Query<Child>("SELECT * FROM tblCR WHERE IDIR = ? LIMIT 1", IDIR).FirstOrDefault();
-            return child;
+            return Query<Child>("SELECT * FROM tblCR WHERE IDIR = ? LIMIT 1", IDIR).FirstOrDefault();
         }
 
         #endregion
@@ -769,9 +757,7 @@ namespace FamiliesSync
             if (settingsDictionary == null)
             {
                 settingsDictionary = new Dictionary<string, string>();
-                // The extra argument 1000 has no placeholder to fill in the SQL, so it has no
-                // effect on which rows come back.
-                List<HRSettingItem> settings = Query<HRSettingItem>("SELECT * FROM tblHR", 1000).ToList();
+                List<HRSettingItem> settings = Query<HRSettingItem>("SELECT * FROM tblHR").ToList();
                 foreach (HRSettingItem setting in settings)
                 {
                     settingsDictionary[setting.Item] = setting.Setting;
@@ -857,8 +843,7 @@ namespace FamiliesSync
         /// </returns>
         public Address GetAddress(int IDAR)
         {
-            Address address = Query<Address>("SELECT * FROM tblAR WHERE IDAR = ? LIMIT 1", IDAR).FirstOrDefault();
-            return address;
+            return Query<Address>("SELECT * FROM tblAR WHERE IDAR = ? LIMIT 1", IDAR).FirstOrDefault();
         }
 
         #endregion
@@ -987,7 +972,7 @@ namespace FamiliesSync
 
             // The parentheses keep the ORs inside the group so the IDIME test applies to all of
             // them. A category without a branch would produce "()" and fail.
-            return Query<DetailSource>($"SELECT * FROM tblSX WHERE IDIME = ? AND ({sbWhere.ToString()}) ORDER BY Type, OrderX", id).ToList();
+            return Query<DetailSource>($"SELECT * FROM tblSX WHERE IDIME = ? AND ({sbWhere}) ORDER BY Type, OrderX", id).ToList();
         }
 
         /// <summary>Gets detail source record for the given ID.

@@ -14,7 +14,7 @@ namespace FamiliesSync
         /// The database assigns this key on insert.
         /// </summary>
         [SQLite.PrimaryKey, SQLite.AutoIncrement]
-        public int IDER { get; set; } // Personal ID.
+        public int IDER { get; set; } // Event ID.
         public int IDIR { get; set; } // Person ID.
         public int IDType { get; set; } // Data Type is always EVENT.
         public int IDET { get; set; } // Event Type ID.
@@ -23,7 +23,7 @@ namespace FamiliesSync
         public string EventD { get; set; } // Event Date.
         public int IDLREvent { get; set; } // Place of the Event.
         public string Desc { get; set; } // Event remarks: description of an Event or a detailed description of the Place.
-        public int IDAR { get; set; } // Author ID.
+        public int IDAR { get; set; } // Address ID.
 
         public string Description { get; set; } // Additional user description of the event.
 

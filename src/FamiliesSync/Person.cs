@@ -7,7 +7,7 @@ namespace FamiliesSync
     /// <summary>
     /// Carries only a row ID and the person ID.
     /// </summary>
-    public class PersonLiter
+    public class PersonLite
     {
         [SQLite.AutoIncrement]
         [SQLite.PrimaryKey]
@@ -17,7 +17,7 @@ namespace FamiliesSync
     }
 
     /// <summary>
-    /// Birth, Chris, Death and Buried each have a date number, a date text, a place ID, an author
+    /// Birth, Chris, Death and Buried each have a date number, a date text, a place ID, an address
     /// ID and a note.
     /// </summary>
     [SQLite.Table("tblIR")]

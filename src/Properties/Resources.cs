@@ -3,7 +3,7 @@ using System.Drawing;
 namespace Families.Properties
 {
     /// <summary>
-    /// Images of the program. Their art is missing, so each is a blank placeholder made in code.
+    /// Images of the program; each is a blank placeholder made in code.
     /// </summary>
     internal class Resources
     {
