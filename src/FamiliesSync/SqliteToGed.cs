@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -91,9 +90,9 @@ namespace FamiliesSync {
 
             // DateTime.MinValue means no changes have been recorded, so only a whole-file transfer
             // is offered.
-            DateTime lastChangeDate = db.GetFirstChangeDate();
-            if (lastChangeDate != DateTime.MinValue) {
-                Families.FormGedcomSelect formSelectChanges = new Families.FormGedcomSelect(lastChangeDate);
+            DateTime firstChangeDate = db.GetFirstChangeDate();
+            if (firstChangeDate != DateTime.MinValue) {
+                Families.FormGedcomSelect formSelectChanges = new Families.FormGedcomSelect(firstChangeDate);
                 DialogResult result = formSelectChanges.ShowDialog();
                 // Yes means the whole file, No means changes since the chosen date, and any other
                 // result cancels.
@@ -368,8 +367,8 @@ namespace FamiliesSync {
                         if (idir == 0) {
                             idir = couple.IDIRWife;
                         }
-                        GedcomRecord child = new GedcomRecord(record.Level + 1, "", string.Format("@I{0}@", idir), "_ROOT", "");
-                        record.ChildRecords.Add(child);
+                        GedcomRecord rootRecord = new GedcomRecord(record.Level + 1, "", string.Format("@I{0}@", idir), "_ROOT", "");
+                        record.ChildRecords.Add(rootRecord);
                     }
                 }
             }
@@ -504,14 +503,14 @@ namespace FamiliesSync {
 
             // Events
             GedcomRecord eventRecord;
-            string eventString;
+            string eventDate;
             string location;
 
             // Birth
             eventRecord = new GedcomRecord(individual.Level + 1, "", "", "BIRT", "");
-            eventString = FormatDate(person.BirthD, false);
-            if (!string.IsNullOrEmpty(eventString)) {
-                eventRecord.AddChild("DATE", eventString);
+            eventDate = FormatDate(person.BirthD, false);
+            if (!string.IsNullOrEmpty(eventDate)) {
+                eventRecord.AddChild("DATE", eventDate);
             }
             location = GetLocation(person.IDLRBirth);
             if (!string.IsNullOrEmpty(location)) {
@@ -528,9 +527,9 @@ namespace FamiliesSync {
 
             // Christening
             eventRecord = new GedcomRecord(individual.Level + 1, "", "", "CHR", "");
-            eventString = FormatDate(person.ChrisD, false);
-            if (!string.IsNullOrEmpty(eventString)) {
-                eventRecord.AddChild("DATE", eventString);
+            eventDate = FormatDate(person.ChrisD, false);
+            if (!string.IsNullOrEmpty(eventDate)) {
+                eventRecord.AddChild("DATE", eventDate);
             }
             location = GetLocation(person.IDLRChris);
             if (!string.IsNullOrEmpty(location)) {
@@ -548,9 +547,9 @@ namespace FamiliesSync {
             // Death
             string death = string.IsNullOrEmpty(person.DeathD) && person.IDLRDeath == 0 && person.Living == 1 ? "Y" : "";
             eventRecord = new GedcomRecord(individual.Level + 1, "", "", "DEAT", death);
-            eventString = FormatDate(person.DeathD, false);
-            if (!string.IsNullOrEmpty(eventString)) {
-                eventRecord.AddChild("DATE", eventString);
+            eventDate = FormatDate(person.DeathD, false);
+            if (!string.IsNullOrEmpty(eventDate)) {
+                eventRecord.AddChild("DATE", eventDate);
             }
             location = GetLocation(person.IDLRDeath);
             if (!string.IsNullOrEmpty(location)) {
@@ -572,9 +571,9 @@ namespace FamiliesSync {
 
             // Burial
             eventRecord = new GedcomRecord(individual.Level + 1, "", "", "BURI", "");
-            eventString = FormatDate(person.BuriedD, false);
-            if (!string.IsNullOrEmpty(eventString)) {
-                eventRecord.AddChild("DATE", eventString);
+            eventDate = FormatDate(person.BuriedD, false);
+            if (!string.IsNullOrEmpty(eventDate)) {
+                eventRecord.AddChild("DATE", eventDate);
             }
             location = GetLocation(person.IDLRBuried);
             if (!string.IsNullOrEmpty(location)) {
@@ -722,11 +721,11 @@ namespace FamiliesSync {
                         // the father's is preferred and labelled, for example "Adopted (father)",
                         // and the mother's is used only when the father has none.
                         if (dadRelship == momRelship && dadRelship != null) {
-                            record.ChildRecords.Add(new GedcomRecord(eventRecord.Level + 1, "", "", "PEDI", dadRelship));
+                            record.ChildRecords.Add(new GedcomRecord(record.Level + 1, "", "", "PEDI", dadRelship));
                         } else if (!string.IsNullOrEmpty(dadRelship)) {
-                            record.ChildRecords.Add(new GedcomRecord(eventRecord.Level + 1, "", "", "PEDI", dadRelship + " (father)"));
+                            record.ChildRecords.Add(new GedcomRecord(record.Level + 1, "", "", "PEDI", dadRelship + " (father)"));
                         } else if (!string.IsNullOrEmpty(momRelship)) {
-                            record.ChildRecords.Add(new GedcomRecord(eventRecord.Level + 1, "", "", "PEDI", momRelship + " (mother)"));
+                            record.ChildRecords.Add(new GedcomRecord(record.Level + 1, "", "", "PEDI", momRelship + " (mother)"));
                         }
                     }
 
@@ -765,16 +764,16 @@ namespace FamiliesSync {
         }
 
         public static GedcomFamilyRecord CreateFamilyRecord(Couple couple) {
-            GedcomFamilyRecord child = new GedcomFamilyRecord(couple.IDMR);
+            GedcomFamilyRecord family = new GedcomFamilyRecord(couple.IDMR);
 
             // Spouse husband
-            string husb;
+            string spouseTag;
             if (couple.IDIRHusb > 0) {
                 Person person = db.GetPerson(couple.IDIRHusb);
                 // The tag follows the person's gender rather than the slot, so a person with a
                 // gender other than 0 in the husband slot is written as WIFE.
-                husb = person.Gender == 0 ? "HUSB" : "WIFE";
-                GedcomRecord record = new GedcomRecord(child.Level + 1, "", "", husb, string.Format("@I{0}@", couple.IDIRHusb));
+                spouseTag = person.Gender == 0 ? "HUSB" : "WIFE";
+                GedcomRecord record = new GedcomRecord(family.Level + 1, "", "", spouseTag, string.Format("@I{0}@", couple.IDIRHusb));
 
                 // Add preferred flag
                 if (db.GetSetting("GEDCOM_SOUR") == "LEGACY") {
@@ -783,13 +782,13 @@ namespace FamiliesSync {
                         record.AddChild("_PREF", "Y");
                     }
                 }
-                child.ChildRecords.Add(record);
+                family.ChildRecords.Add(record);
             }
             // Spouse wife
             if (couple.IDIRWife > 0) {
                 Person person = db.GetPerson(couple.IDIRWife);
-                husb = person.Gender == 0 ? "HUSB" : "WIFE";
-                GedcomRecord record = new GedcomRecord(child.Level + 1, "", "", husb, string.Format("@I{0}@", couple.IDIRWife));
+                spouseTag = person.Gender == 0 ? "HUSB" : "WIFE";
+                GedcomRecord record = new GedcomRecord(family.Level + 1, "", "", spouseTag, string.Format("@I{0}@", couple.IDIRWife));
 
                 // Add preferred flag
                 if (db.GetSetting("GEDCOM_SOUR") == "LEGACY") {
@@ -798,14 +797,14 @@ namespace FamiliesSync {
                         record.AddChild("_PREF", "Y");
                     }
                 }
-                child.ChildRecords.Add(record);
+                family.ChildRecords.Add(record);
             }
 
             // Marriage event
-            GedcomRecord eventRecord = new GedcomRecord(child.Level + 1, "", "", "MARR", "");
-            string data = FormatDate(couple.MarD, false);
-            if (!string.IsNullOrEmpty(data)) {
-                eventRecord.AddChild("DATE", data);
+            GedcomRecord eventRecord = new GedcomRecord(family.Level + 1, "", "", "MARR", "");
+            string marriageDate = FormatDate(couple.MarD, false);
+            if (!string.IsNullOrEmpty(marriageDate)) {
+                eventRecord.AddChild("DATE", marriageDate);
             }
             string location = GetLocation(couple.IDLRMar);
             if (!string.IsNullOrEmpty(location)) {
@@ -817,29 +816,29 @@ namespace FamiliesSync {
             // The status is attached to the family, not to the MARR event.
             string status = db.GetMarriageStatus(couple.IDMS);
             if (!string.IsNullOrEmpty(status)) {
-                child.AddChild("_STAT", status);
+                family.AddChild("_STAT", status);
             }
             AddSources(eventRecord, db.GetDetailSources(couple.IDMR, Database.IdType.Marriage));
             // Marriage address
             AddAddress(eventRecord, couple.IDAR);
             AddMedia(eventRecord, couple.IDMR, Database.MediaIdType.Marriage);
             if (eventRecord.ChildRecords.Count > 0) {
-                child.ChildRecords.Add(eventRecord);
+                family.ChildRecords.Add(eventRecord);
             }
 
-            AddEvents(child, couple.IDMR, Database.IdType.MarriageEvent);
+            AddEvents(family, couple.IDMR, Database.IdType.MarriageEvent);
 
             // Unlike the individual ordinances, a sealing date alone does not produce SLGS. A
             // temple id above 1 is required.
             if (couple.IDTRSeal > 1) {
-                GedcomRecord sealRecord = new GedcomRecord(child.Level + 1, "", "", "SLGS", "");
+                GedcomRecord sealRecord = new GedcomRecord(family.Level + 1, "", "", "SLGS", "");
                 if (!string.IsNullOrEmpty(couple.SealD)) {
                     sealRecord.AddChild("DATE", FormatDate(couple.SealD, false));
                 }
                 if (templeDictionary.ContainsKey(couple.IDTRSeal) && !string.IsNullOrEmpty(templeDictionary[couple.IDTRSeal].Temple)) {
                     sealRecord.AddChild("TEMP", templeDictionary[couple.IDTRSeal].Temple);
                 }
-                child.ChildRecords.Add(sealRecord);
+                family.ChildRecords.Add(sealRecord);
             }
 
             List<Child> children;
@@ -848,26 +847,26 @@ namespace FamiliesSync {
             List<Person> childrenList = db.GetChildren(couple.IDMR, out children);
             for (int i = 0; i < childrenList.Count; i++) {
                 Person person = childrenList[i];
-                GedcomRecord record = new GedcomRecord(child.Level + 1, "", "", "CHIL", string.Format("@I{0}@", person.IDIR));
+                GedcomRecord record = new GedcomRecord(family.Level + 1, "", "", "CHIL", string.Format("@I{0}@", person.IDIR));
 
                 // Add preferred flag
                 if (db.GetSetting("GEDCOM_SOUR") == "LEGACY" && children[i].PrefChild == 1) {
                     record.AddChild("_PREF", "Y");
                 }
-                child.ChildRecords.Add(record);
+                family.ChildRecords.Add(record);
             }
 
             // CHAN 
             if (couple.Updated != 0) {
                 DateTime dateTime = GetDateTime(couple.Updated);
-                GedcomRecord changeRecord = new GedcomRecord(child.Level + 1, "", "", "CHAN", "");
+                GedcomRecord changeRecord = new GedcomRecord(family.Level + 1, "", "", "CHAN", "");
                 GedcomRecord dateRecord = new GedcomRecord(changeRecord.Level + 1, "", "", "DATE", dateTime.ToString("d MMM yyyy").ToUpper());
                 dateRecord.AddChild("TIME", couple.UpdatedTime);
                 changeRecord.ChildRecords.Add(dateRecord);
-                child.ChildRecords.Add(changeRecord);
+                family.ChildRecords.Add(changeRecord);
             }
 
-            return child;
+            return family;
         }
 
         /// <summary>
@@ -939,19 +938,19 @@ namespace FamiliesSync {
         /// written in this run.
         /// </summary>
         public static GedcomFamilyRecord CreateReferencedFamilyRecord(Couple couple) {
-            GedcomFamilyRecord child = new GedcomFamilyRecord(couple.IDMR);
+            GedcomFamilyRecord family = new GedcomFamilyRecord(couple.IDMR);
 
             // Spouses
-            string husb;
+            string spouseTag;
             if (couple.IDIRHusb > 0) {
                 Person person = db.GetPerson(couple.IDIRHusb);
-                husb = person.Gender == 0 ? "HUSB" : "WIFE";
-                child.AddChild(husb, string.Format("@I{0}@", couple.IDIRHusb));
+                spouseTag = person.Gender == 0 ? "HUSB" : "WIFE";
+                family.AddChild(spouseTag, string.Format("@I{0}@", couple.IDIRHusb));
             }
             if (couple.IDIRWife > 0) {
                 Person person = db.GetPerson(couple.IDIRWife);
-                husb = person.Gender == 0 ? "HUSB" : "WIFE";
-                child.AddChild(husb, string.Format("@I{0}@", couple.IDIRWife));
+                spouseTag = person.Gender == 0 ? "HUSB" : "WIFE";
+                family.AddChild(spouseTag, string.Format("@I{0}@", couple.IDIRWife));
             }
 
             List<Child> children;
@@ -960,11 +959,11 @@ namespace FamiliesSync {
                 Person person = childrenList[i];
 
                 if (idirs.Contains(person.IDIR) || referencedIdirs.Contains(person.IDIR)) {
-                    child.AddChild("CHIL", string.Format("@I{0}@", person.IDIR));
+                    family.AddChild("CHIL", string.Format("@I{0}@", person.IDIR));
                 }
             }
 
-            return child;
+            return family;
         }
 
         public static GedcomSourceRecord CreateSourceRecord(MasterSource masterSource) {
@@ -1054,7 +1053,7 @@ namespace FamiliesSync {
         /// <summary>
         /// Decodes the stored date encoding. Char 0 is a qualifier code, char 1 is skipped, chars
         /// 2-9 hold the first date as ddmmyyyy, and chars 10-17 hold a second date for ranges. For
-        /// example "1x07031850" gives "Abt 7 MAR 1850", and "5x00001850000018600" gives "Between
+        /// example "1x07031850" gives "Abt 7 MAR 1850", and "5x0000185000001860" gives "Between
         /// 1850 and 1860". Any exception, such as a string too short for the substrings, yields "".
         /// </summary>
         public static string FormatDate(string date, bool yearOnly) {
@@ -1079,7 +1078,7 @@ namespace FamiliesSync {
                     }
                 }
 
-                StringBuilder e = new StringBuilder();
+                StringBuilder result = new StringBuilder();
                 switch (type) {
                 case ':':
                     // ':' marks free text. The text after the first backslash is used, or
@@ -1133,27 +1132,27 @@ namespace FamiliesSync {
                 default:
                     break;
                 }
-                e.Append(qual);
+                result.Append(qual);
 
                 if (yearOnly) {
                     // Chars 6-9 are the yyyy part of the first date.
-                    e.Append(date.Substring(6, 4));
+                    result.Append(date.Substring(6, 4));
                 } else if (type == 'b') {
                     // 'b' marks a quarter date. Only its month and year are used.
-                    e.Append(FormatDateQ(date.Substring(2, 8)));
+                    result.Append(FormatDateQ(date.Substring(2, 8)));
                 } else {
-                    e.Append(FormatDate(date.Substring(2, 8)));
+                    result.Append(FormatDate(date.Substring(2, 8)));
                 }
 
                 switch (type) {
                 case '5':
-                    e.Append(" and ");
-                    e.Append(FormatDate(date.Substring(10, 8)));
+                    result.Append(" and ");
+                    result.Append(FormatDate(date.Substring(10, 8)));
                     break;
 
                 case '|':
-                    e.Append(" or ");
-                    e.Append(FormatDate(date.Substring(10, 8)));
+                    result.Append(" or ");
+                    result.Append(FormatDate(date.Substring(10, 8)));
                     break;
 
                 case 'F':
@@ -1161,33 +1160,33 @@ namespace FamiliesSync {
                     // printed.
                     if (!date.Substring(10, 8).Equals("00000000")) // "to 0000000"
                     {
-                        e.Append(" to ");
-                        e.Append(FormatDate(date.Substring(10, 8)));
+                        result.Append(" to ");
+                        result.Append(FormatDate(date.Substring(10, 8)));
                     }
                     break;
 
                 case '<':
                     // Closes the "<" that the qualifier switch opened, giving "<date>".
-                    e.Append(">");
+                    result.Append(">");
                     break;
 
                 case '?':
-                    e.Append(" ?");
+                    result.Append(" ?");
                     break;
 
                 case 'M':
                     if (!date.Substring(10, 8).Equals("00000000")) // "to 0000000"
                     {
-                        e.Append(" to ");
-                        e.Append(FormatDate(date.Substring(10, 8)));
+                        result.Append(" to ");
+                        result.Append(FormatDate(date.Substring(10, 8)));
                     }
                     break;
 
                 case '0':
                     if (!date.Substring(10, 8).Equals("00000000")) // "to 0000000"
                     {
-                        e.Append("-");
-                        e.Append(FormatDate(date.Substring(10, 8)));
+                        result.Append("-");
+                        result.Append(FormatDate(date.Substring(10, 8)));
                     }
                     break;
 
@@ -1195,7 +1194,7 @@ namespace FamiliesSync {
                     break;
                 }
 
-                return e.ToString();
+                return result.ToString();
             } catch (Exception) {
                 return "";
             }
@@ -1330,21 +1329,21 @@ namespace FamiliesSync {
                             break;
                         }
                     }
-                    string at;
+                    string xref;
                     if (idbr != 0) { // Yes it is
-                        at = string.Format("@O{0}@", idbr);
+                        xref = string.Format("@O{0}@", idbr);
                         // The existing record is fetched so that region notes and _PRIM below are
                         // added to the shared OBJE.
-                        objeRecord = document.Records[at];
+                        objeRecord = document.Records[xref];
                     } else {
-                        // Create the reference based on the ID in ImageInfo
+                        // Give the image the next export id
                         idbr = nextMediaId++;
                         // IDBR is overwritten with the export id, which is the value the reuse
                         // search compares against.
                         imageInfo.IDBR = idbr;
                         addedImages.Add(imageInfo);
-                        at = string.Format("@O{0}@", idbr);
-                        objeRecord = new GedcomRecord(0, at, "", "OBJE", "");
+                        xref = string.Format("@O{0}@", idbr);
+                        objeRecord = new GedcomRecord(0, xref, "", "OBJE", "");
 
                         objeRecord.AddChild("FORM", form);
                         if (!string.IsNullOrEmpty(caption)) {
@@ -1369,7 +1368,7 @@ namespace FamiliesSync {
                         document.AddRecord(objeRecord);
                     }
 
-                    GedcomRecord refRecord = new GedcomRecord(parent.Level + 1, "", at, "OBJE", "");
+                    GedcomRecord refRecord = new GedcomRecord(parent.Level + 1, "", xref, "OBJE", "");
                     if (!string.IsNullOrEmpty(asid)) {
                         refRecord.AddChild("_ASID", asid);
                     }
@@ -1424,13 +1423,13 @@ namespace FamiliesSync {
         /// </summary>
         private static void AddEvents(GedcomRecord parent, int id, Database.IdType idType) {
             List<Event> eventList = db.Query<Event>("SELECT * FROM tblER WHERE IDIR = ? AND IDTYPE = ?", id, (int)idType).ToList();
-            List<int> events = null;
+            List<int> changedEventIds = null;
             if (changesOnly) {
-                events = db.GetChangedEvents(sinceDate);
+                changedEventIds = db.GetChangedEvents(sinceDate);
             }
             foreach (Event evt in eventList) {
                 // Skip unchanged events if they have been requested
-                if (changesOnly && !events.Contains(evt.IDER)) {
+                if (changesOnly && !changedEventIds.Contains(evt.IDER)) {
                     continue;
                 }
 
@@ -1502,7 +1501,7 @@ namespace FamiliesSync {
                     idsrReferences.Add(idsr);
                 }
                 GedcomSourceCitationStructure sourceCitation = new GedcomSourceCitationStructure(parent.Level + 1, idsr, item.SrcDetail,
-                                                                                                  (int)item.SrcSurety, item.SrcDetText);
+                                                                                                  item.SrcSurety, item.SrcDetText);
                 if (!string.IsNullOrEmpty(item.SrcDetNote)) {
                     sourceCitation.AddChild("NOTE", item.SrcDetNote);
                 }
@@ -1553,13 +1552,13 @@ namespace FamiliesSync {
                     // expected whatever the system locale. The sign picks N/S or E/W and the
                     // absolute value follows.
                     double lat = Util.ConvertLatLong(double.Parse(address.Latitude, NumberStyles.Any, CultureInfo.InvariantCulture), true);
-                    string latituteVal = (lat >= 0 ? "N" : "S") + Math.Abs(lat);
+                    string latitudeVal = (lat >= 0 ? "N" : "S") + Math.Abs(lat);
                     double lon = Util.ConvertLatLong(double.Parse(address.Longitude, NumberStyles.Any, CultureInfo.InvariantCulture), true);
                     string longitudeVal = (lon >= 0 ? "E" : "W") + Math.Abs(lon);
-                    GedcomRecord child = new GedcomRecord(record.Level + 1, "", "", "MAP", "");
-                    child.AddChild("LATI", latituteVal);
-                    child.AddChild("LONG", longitudeVal);
-                    record.ChildRecords.Add(child);
+                    GedcomRecord mapRecord = new GedcomRecord(record.Level + 1, "", "", "MAP", "");
+                    mapRecord.AddChild("LATI", latitudeVal);
+                    mapRecord.AddChild("LONG", longitudeVal);
+                    record.ChildRecords.Add(mapRecord);
                 }
                 if (!string.IsNullOrEmpty(address.AddrNotes)) {
                     record.AddChild("NOTE", address.AddrNotes);
@@ -1601,10 +1600,10 @@ namespace FamiliesSync {
                 if (referencedNotes) {
                     // In referenced mode the parent gets a pointer line and the text goes into a
                     // top-level record with a sequential id such as @N1@.
-                    string refer = string.Format("@N{0}@", nextNoteId++);
-                    noteRecord = new GedcomRecord(parent.Level + 1, "", refer, "NOTE", "");
+                    string xref = string.Format("@N{0}@", nextNoteId++);
+                    noteRecord = new GedcomRecord(parent.Level + 1, "", xref, "NOTE", "");
                     parent.ChildRecords.Add(noteRecord);
-                    noteRecord = new GedcomRecord(0, refer, "", "NOTE", text);
+                    noteRecord = new GedcomRecord(0, xref, "", "NOTE", text);
                 } else {
                     noteRecord = new GedcomRecord(parent.Level + 1, "", "", "NOTE", text);
                 }
