@@ -73,14 +73,14 @@ namespace FamiliesSync {
 			usedIDSRs.Clear();
 			gedFile = inputFile;
 
-			string char8 = null;
+			string charSet = null;
 			try {
 				using (StreamReader sr = new StreamReader(inputFile)) {
 					while (!sr.EndOfStream) {
 						string line = sr.ReadLine().Trim().ToUpper();
 						string[] fields = line.Split(new char[] { ' ', '\t' });
 						if (fields.Length >= 3 && fields[0].Trim() == "1" && fields[1].Trim() == "CHAR") {
-							char8 = fields[2];
+							charSet = fields[2];
 							break;
 						}
 					}
@@ -89,12 +89,12 @@ namespace FamiliesSync {
 			catch (Exception ex) {
 				throw new Exception(string.Format("Error reading {0}: {1}", inputFile, ex.Message));
 			}
-			if (char8 == null)
+			if (charSet == null)
 				throw new Exception(string.Format("No CHAR record in {0}", inputFile));
 
-			Encoding encoding = Util.GetEncodingFromChar(char8);
+			Encoding encoding = Util.GetEncodingFromChar(charSet);
 			if (encoding == null)
-				throw new Exception(string.Format("{0} encoding is not supported", char8));
+				throw new Exception(string.Format("{0} encoding is not supported", charSet));
 
 			document = new GedcomDocument();
 			form1.SetLabelAction(string.Format("Reading GEDCOM file {0}", Path.GetFileName(inputFile)));
@@ -103,9 +103,9 @@ namespace FamiliesSync {
 			resolution = res;
 
 			string dir = Path.GetDirectoryName(outputFile);
-			string tempFile = Path.Combine(Application.StartupPath, "empty.sqlite");
+			string templateFile = Path.Combine(Application.StartupPath, "empty.sqlite");
 			string destFile = Path.Combine(dir, Path.GetFileName(outputFile));
-			File.Copy(tempFile, destFile, true);
+			File.Copy(templateFile, destFile, true);
 			File.Delete(destFile + "-journal");
 
 			try {
@@ -127,18 +127,18 @@ namespace FamiliesSync {
 
 				db.Execute("BEGIN TRANSACTION");
 
-				db.SetSetting("GEDCOM_CHAR", char8);
+				db.SetSetting("GEDCOM_CHAR", charSet);
 
 				AddRepositories(document.RepositoryRecords);
 
-				GedcomHeaderRecord h = document.SelectHeader();
+				GedcomHeaderRecord header = document.SelectHeader();
 
-				db.SetSetting("GEDCOM_SOUR", h.Source.Data);
-				db.SetSetting("GEDCOM_DEST", h.Destination);
-				GedcomRecord noteRecord = h.ChildRecords.GetLineByTag("NOTE");
+				db.SetSetting("GEDCOM_SOUR", header.Source.Data);
+				db.SetSetting("GEDCOM_DEST", header.Destination);
+				GedcomRecord noteRecord = header.ChildRecords.GetLineByTag("NOTE");
 				if (noteRecord != null && !String.IsNullOrEmpty(noteRecord.Data))
 					db.SetSetting("GEDCOM_HEADERNOTE", noteRecord.Data);
-				GedcomRecord guidRecord = h.ChildRecords.GetLineByTag("_UID");
+				GedcomRecord guidRecord = header.ChildRecords.GetLineByTag("_UID");
 				if (guidRecord != null && !String.IsNullOrEmpty(guidRecord.Data))
 					db.SetSetting("GEDCOM_HEADERUID", guidRecord.Data);
 
@@ -336,7 +336,7 @@ namespace FamiliesSync {
 					person.Gender = (byte)(g.Sex == Gedcom.Common.Sex.Male ? 0 : g.Sex == Gedcom.Common.Sex.Female ? 1 : 2);
 
 					if (g.UserDefinedIDs.Count > 0)
-						person.UserRef = ((GedcomRecord)g.UserDefinedIDs[0]).Data;
+						person.UserRef = g.UserDefinedIDs[0].Data;
 
 					person.IDAR = GetAddress(g);
 
@@ -359,13 +359,13 @@ namespace FamiliesSync {
 
 					// Find photo id
 					GedcomRecord photoRecord = g.ChildRecords.GetLineByTag("_PHOTO");
-					string _photoId = null;
+					string photoId = null;
 					if (photoRecord != null) {
-						_photoId = photoRecord.XRefId;
+						photoId = photoRecord.XRefId;
 					}
 
 					// Save media
-					GetMedia(g.Multimedia, person.IDIR, Database.MediaIdType.Person, _photoId);
+					GetMedia(g.Multimedia, person.IDIR, Database.MediaIdType.Person, photoId);
 
 					// Save VITAL EVENTS
 					//
@@ -449,8 +449,6 @@ namespace FamiliesSync {
 					GedcomRecord fsftid = g.ChildRecords.GetLineByTag("_FSFTID");
 					if (fsftid != null)
 						person.FSID = fsftid.Data;
-
-					GedcomRecord fgrave = g.ChildRecords.GetLineByTag("_FGRAVE");
 
 					// Save other EVENTS
 					//	
@@ -628,7 +626,7 @@ namespace FamiliesSync {
 
 					// Set PARENT/CHILD ASSOCIATIONS
 					//
-					var pedis = r.ChildRecords.GetLinesByTag(GedcomTag.CHIL);
+					var chilRecords = r.ChildRecords.GetLinesByTag(GedcomTag.CHIL);
 					for (int childIndex = 0; childIndex < r.Children.Count; childIndex++) {
 						string xrefId_Child = r.Children[childIndex];
 						if (tagDictionary.ContainsKey(xrefId_Child)) {
@@ -636,35 +634,35 @@ namespace FamiliesSync {
 							child.IDMRParents = couple.IDMR;
 							db.Update(child);
 
-							Child parent = new Child();
-							parent.IDIR = child.IDIR;
-							parent.IDMR = couple.IDMR;
-							parent.IDCS = 1;
-							parent.IDCPDad = 1;
-							parent.IDCPMom = 1;
-							parent.OrderX = childIndex;
+							Child childLink = new Child();
+							childLink.IDIR = child.IDIR;
+							childLink.IDMR = couple.IDMR;
+							childLink.IDCS = 1;
+							childLink.IDCPDad = 1;
+							childLink.IDCPMom = 1;
+							childLink.OrderX = childIndex;
 							// Check for preferred child
-							GedcomRecord pref = pedis[childIndex].ChildRecords.GetLineByTag("_PREF");
+							GedcomRecord pref = chilRecords[childIndex].ChildRecords.GetLineByTag("_PREF");
 							if (pref != null && pref.Data == "Y")
-								parent.PrefChild = 1;
+								childLink.PrefChild = 1;
 
-							GedcomIndividualRecord gedcomIndivdual = (GedcomIndividualRecord)document.IndividualRecords[child._ID];
-							GedcomRecord slgc = gedcomIndivdual.ChildRecords.GetLineByTag("SLGC");
+							GedcomIndividualRecord gedcomIndividual = (GedcomIndividualRecord)document.IndividualRecords[child._ID];
+							GedcomRecord slgc = gedcomIndividual.ChildRecords.GetLineByTag("SLGC");
 							if (slgc != null) {
 								GedcomRecord date = slgc.ChildRecords.GetLineByTag("DATE");
 								if (date != null) {
 									GetDate(date.Data);
-									parent.ParSealD = stringDate;
-									parent.ParSealSD = intDate;
+									childLink.ParSealD = stringDate;
+									childLink.ParSealSD = intDate;
 								}
 								GedcomRecord temp = slgc.ChildRecords.GetLineByTag("TEMP");
 								if (temp != null && templeDictionary.ContainsKey(GetTempleName(temp.Data))) {
-									parent.IDTRParSeal = templeDictionary[GetTempleName(temp.Data)].IDTR;
+									childLink.IDTRParSeal = templeDictionary[GetTempleName(temp.Data)].IDTR;
 								}
 							}
-							GedcomRecord fams = gedcomIndivdual.ChildRecords.GetLineByTag("FAMC");
-							if (fams != null) {
-								foreach (GedcomRecord pedi in fams.ChildRecords) {
+							GedcomRecord famc = gedcomIndividual.ChildRecords.GetLineByTag("FAMC");
+							if (famc != null) {
+								foreach (GedcomRecord pedi in famc.ChildRecords) {
 									if (pedi.Tag == "PEDI" || pedi.Tag == "_PEDI") {
 										if (!string.IsNullOrEmpty(pedi.Data)) {
 											string data = pedi.Data.ToLower();
@@ -710,17 +708,17 @@ namespace FamiliesSync {
 											}
 											if (idcp > 1) {
 												if (father) {
-													parent.IDCPDad = idcp;
+													childLink.IDCPDad = idcp;
 												}
 												if (mother) {
-													parent.IDCPMom = idcp;
+													childLink.IDCPMom = idcp;
 												}
 											}
 										}
 									}
 								}
 							}
-							db.Insert(parent);
+							db.Insert(childLink);
 						}
 					}
 				}
@@ -730,7 +728,7 @@ namespace FamiliesSync {
 				defaultCouple.IDTRSeal = nextIDMR;
 				db.Update(defaultCouple);
 
-				// Ensure that every person who is in a mariage has an IDMRPref value
+				// Ensure that every person who is in a marriage has an IDMRPref value
 				foreach (var person in db.GetPersons()) {
 					var couples = db.GetMarriagesByDate(person);
 					if (couples.Count > 0) {
@@ -758,7 +756,7 @@ namespace FamiliesSync {
 				AddMasterSources(document.SourceRecords, document.RepositoryRecords, updateProgress);
 
 				int idirRoot = 0;
-				GedcomRecord rootRecord = h.ChildRecords.GetLineByTag("_ROOT");
+				GedcomRecord rootRecord = header.ChildRecords.GetLineByTag("_ROOT");
 				if (rootRecord != null && !string.IsNullOrEmpty(rootRecord.XRefId)) {
 					// Valid _ROOT in GEDCOM header
 					idirRoot = GetId(rootRecord.XRefId);
@@ -841,8 +839,8 @@ namespace FamiliesSync {
 				db.Execute(string.Format("CREATE TRIGGER update_{0} AFTER UPDATE ON {0}\nBEGIN\nINSERT INTO UpdateLog(TableName, Operation, KeyValue, DateTime) VALUES('{0}', 1, new.{1}, datetime('now'));\nEND;", tableName, keyName));
 				db.Execute(string.Format("CREATE TRIGGER delete_{0} AFTER DELETE ON {0}\nBEGIN\nINSERT INTO UpdateLog(TableName, Operation, KeyValue, DateTime) VALUES('{0}', 2, old.{1}, datetime('now'));\nEND;", tableName, keyName));
 			}
-			catch (Exception ex) {
-				ex.Message.ToString(); //swallow error if trigger already exists
+			catch (Exception) {
+				//swallow error if trigger already exists
 			}
 		}
 
@@ -860,8 +858,8 @@ namespace FamiliesSync {
 					GetMedia(vitalEvent.Multimedia, person.IDIR, Database.MediaIdType.Birth, null);
 					if (vitalEvent.Notes.Count > 0)
 						person.BirthNote = vitalEvent.Notes[0].Text;
-					GedcomRecordList records = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
-					AddDetailSources(records, person.IDIR, Database.IdType.Birth);
+					GedcomRecordList birthSources = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
+					AddDetailSources(birthSources, person.IDIR, Database.IdType.Birth);
 					person.BirthNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Birth);
 					break;
 				case IndividualEventType.Baptism:
@@ -872,8 +870,8 @@ namespace FamiliesSync {
 					GetMedia(vitalEvent.Multimedia, person.IDIR, Database.MediaIdType.Baptism, null);
 					if (vitalEvent.Notes.Count > 0)
 						person.ChrisNote = vitalEvent.Notes[0].Text;
-					var records2 = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
-					AddDetailSources(records2, person.IDIR, Database.IdType.Baptism);
+					var baptismSources = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
+					AddDetailSources(baptismSources, person.IDIR, Database.IdType.Baptism);
 					person.ChrisNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Baptism);
 					break;
 				case IndividualEventType.Death:
@@ -889,11 +887,11 @@ namespace FamiliesSync {
 					var causRecord = vitalEvent.ChildRecords.GetLineByTag("CAUS");
 					if (causRecord != null) {
 							person.DeathCause = causRecord.Data;
-							var records3 = causRecord.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
-							AddDetailSources(records3, person.IDIR, Database.IdType.DeathCause);
+							var deathCauseSources = causRecord.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
+							AddDetailSources(deathCauseSources, person.IDIR, Database.IdType.DeathCause);
 					}
-					var records4 = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
-					AddDetailSources(records4, person.IDIR, Database.IdType.Death);
+					var deathSources = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
+					AddDetailSources(deathSources, person.IDIR, Database.IdType.Death);
 					person.DeathNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Death);
 					break;
 				case IndividualEventType.Burial:
@@ -904,8 +902,8 @@ namespace FamiliesSync {
 					GetMedia(vitalEvent.Multimedia, person.IDIR, Database.MediaIdType.Burial, null);
 					if (vitalEvent.Notes.Count > 0)
 						person.BuriedNote = vitalEvent.Notes[0].Text;
-					var records5 = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
-					AddDetailSources(records5, person.IDIR, Database.IdType.Burial);
+					var burialSources = vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
+					AddDetailSources(burialSources, person.IDIR, Database.IdType.Burial);
 					person.BuriedNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Burial);
 					break;
 				default:
@@ -985,7 +983,7 @@ namespace FamiliesSync {
 			var evt = new Event();
 			evt.IDET = eventTypeDictionary[eventType.ToLower()].IDET;
 			evt.IDIR = id;
-			evt.IDType = 20;
+			evt.IDType = (int)Database.IdType.Marriage;
 			GetDate(eventStructure.Date);
 			evt.EventD = stringDate;
 			evt.EventSD = intDate;
@@ -1040,9 +1038,9 @@ namespace FamiliesSync {
 			int idar = 0;
 			if (addressStructure != null) {
 				string name;
-				GedcomRecord _NAME = addressStructure.ChildRecords.GetLineByTag("_NAME");
-				if (_NAME != null) {
-					name = _NAME.Data;
+				GedcomRecord nameRecord = addressStructure.ChildRecords.GetLineByTag("_NAME");
+				if (nameRecord != null) {
+					name = nameRecord.Data;
 
 				}
 				else {
@@ -1219,63 +1217,63 @@ namespace FamiliesSync {
 				return date;
 			string[] dateTokens = date.Split(new char[] { ' ' }, 2);
 			string firstToken = "";
-			string date1String = date;
-			string date2String = date;
-			string extra = "";
+			string displayDate = date;
+			string firstDateText = date;
+			string secondDateText = "";
 			if (dateTokens.Length > 1) {
 				firstToken = dateTokens[0].ToLower();
 				if (datePrefixes.ContainsKey(firstToken)) {
 					displayPrefix = datePrefixes[firstToken];
-					date1String = dateTokens[1];
-					date2String = dateTokens[1];
+					displayDate = dateTokens[1];
+					firstDateText = dateTokens[1];
 				}
 			}
 
 			// Validate PERIOD
-			if (displayPrefix.Equals("Between") && date2String.ToLower().Contains(" and ")) {
-				int i = date2String.ToLower().IndexOf(" and ");
-				extra = date2String.Substring(i + 5);
-				date2String = date2String.Substring(0, i);
+			if (displayPrefix.Equals("Between") && firstDateText.ToLower().Contains(" and ")) {
+				int i = firstDateText.ToLower().IndexOf(" and ");
+				secondDateText = firstDateText.Substring(i + 5);
+				firstDateText = firstDateText.Substring(0, i);
 			}
-			else if (date2String.ToLower().Contains(" to ")) {
-				int i = date2String.ToLower().IndexOf(" to ");
-				extra = date2String.Substring(i + 4);
-				date2String = date2String.Substring(0, i);
+			else if (firstDateText.ToLower().Contains(" to ")) {
+				int i = firstDateText.ToLower().IndexOf(" to ");
+				secondDateText = firstDateText.Substring(i + 4);
+				firstDateText = firstDateText.Substring(0, i);
 			}
-			else if (displayPrefix.Length == 0 && date2String.ToLower().Contains(" or ")) {
-				int i = date2String.ToLower().IndexOf(" or ");
-				extra = date2String.Substring(i + 4);
-				date2String = date2String.Substring(0, i);
+			else if (displayPrefix.Length == 0 && firstDateText.ToLower().Contains(" or ")) {
+				int i = firstDateText.ToLower().IndexOf(" or ");
+				secondDateText = firstDateText.Substring(i + 4);
+				firstDateText = firstDateText.Substring(0, i);
 			}
 
 			// Handle " ?" at end of a string date
-			bool isProbable = (date2String.EndsWith(" ?"));
+			bool isProbable = (firstDateText.EndsWith(" ?"));
 			if (isProbable)
-				date2String = date2String.Substring(0, date2String.Length - 2);
+				firstDateText = firstDateText.Substring(0, firstDateText.Length - 2);
 
 			// Handle <> around a single date
-			bool isCalculated = date2String.StartsWith("<") && date2String.EndsWith(">");
+			bool isCalculated = firstDateText.StartsWith("<") && firstDateText.EndsWith(">");
 			if (isCalculated)
-				date2String = date2String.Substring(1, date2String.Length - 2);
+				firstDateText = firstDateText.Substring(1, firstDateText.Length - 2);
 
 			// Handle Q
 			bool isQ = false;
-			if (date2String.ToLower().Contains(" q ")) {
+			if (firstDateText.ToLower().Contains(" q ")) {
 				isQ = true;
-				int qPos = date2String.ToLower().IndexOf(" q ");
-				date2String = date2String.Substring(0, qPos) + date2String.Substring(qPos + 2);
+				int qPos = firstDateText.ToLower().IndexOf(" q ");
+				firstDateText = firstDateText.Substring(0, qPos) + firstDateText.Substring(qPos + 2);
 			}
 
 			// Validate first date
-			date1Parsed = ParseDate(date2String);
+			date1Parsed = ParseDate(firstDateText);
 
 			if (date1Parsed == null) {
-				if (date2String.Contains("-")) {
+				if (firstDateText.Contains("-")) {
 					// This may be a date range without the "TO" - year only
-					int i = date2String.IndexOf("-");
-					extra = date2String.Substring(i + 1);
-					date2String = date2String.Substring(0, i);
-					date1Parsed = ParseDate(date2String);
+					int i = firstDateText.IndexOf("-");
+					secondDateText = firstDateText.Substring(i + 1);
+					firstDateText = firstDateText.Substring(0, i);
+					date1Parsed = ParseDate(firstDateText);
 				}
 				if (date1Parsed == null)
 					return null; // return invalid values
@@ -1292,9 +1290,9 @@ namespace FamiliesSync {
 					return null;
 				}
 			}
-			// Validate second date (if extra chars exist)
-			if (extra.Length > 0) {
-				date2Parsed = ParseDate(extra);
+			// Validate second date (if secondDateText chars exist)
+			if (secondDateText.Length > 0) {
+				date2Parsed = ParseDate(secondDateText);
 				if (date2Parsed == null)
 					return null; // return invalid values
 
@@ -1309,7 +1307,7 @@ namespace FamiliesSync {
 			if (displayPrefix.Length > 0)
 				sb.Append(displayPrefix + " ");
 			// Append main date
-			sb.Append(date1String);
+			sb.Append(displayDate);
 
 			return sb.ToString();
 		}
@@ -1403,7 +1401,7 @@ namespace FamiliesSync {
 			return strings[0].Trim().ToUpper();
 		}
 
-		static void GetMedia(List<GedcomMultimediaStructure> mediaList, int id, Database.MediaIdType idType, string _photoId) {
+		static void GetMedia(List<GedcomMultimediaStructure> mediaList, int id, Database.MediaIdType idType, string photoId) {
 			for (int mediaIndex = 0; mediaIndex < mediaList.Count; mediaIndex++) {
 				try {
 					GedcomMultimediaStructure m = mediaList[mediaIndex];
@@ -1475,14 +1473,14 @@ namespace FamiliesSync {
 					}
 					if (string.IsNullOrEmpty(media))
 						continue;
-					string file2;
+					string mediaPath;
 					if (!Path.IsPathRooted(media)) {
-						file2 = Path.Combine(Path.GetDirectoryName(gedFile), media);
+						mediaPath = Path.Combine(Path.GetDirectoryName(gedFile), media);
 					}
 					else {
-						file2 = media;
+						mediaPath = media;
 					}
-					file2 = file2.Replace("@@", "@");
+					mediaPath = mediaPath.Replace("@@", "@");
 					string format = m.Format.ToLower();
 					if (string.IsNullOrEmpty(format) || format == "mm" || format == "ole") {
 						format = Path.GetExtension(media).Substring(1).ToLower();
@@ -1502,24 +1500,24 @@ namespace FamiliesSync {
 						mediaType = Database.MediaType.Video;
 					}
 					else if (format == "url") {
-						mediaType = file2.ToLower().EndsWith(".url") ? Database.MediaType.Url : Database.MediaType.Folder;
+						mediaType = mediaPath.ToLower().EndsWith(".url") ? Database.MediaType.Url : Database.MediaType.Folder;
 					}
 					else {
 						throw new Exception(string.Format("Unsupported media format: {0}", media));
 					}
 
-					GedcomRecord _prim = m.ChildRecords.GetLineByTag("_PRIM");
-					byte picPref = (_prim != null && _prim.Data == "Y") ? (byte)1 : (byte)0;
-					if (picPref == 0 && m.Id == _photoId)
+					GedcomRecord primRecord = m.ChildRecords.GetLineByTag("_PRIM");
+					byte picPref = (primRecord != null && primRecord.Data == "Y") ? (byte)1 : (byte)0;
+					if (picPref == 0 && m.Id == photoId)
 						picPref = 1;
 					if (!CheckMediaCopy(mediaType, (byte)idType, picPref))
 						continue;
 
 					int imageId = 0;
 					try {
-						imageId = AddMedia(file2, mediaType, 0, _asid, _area);
+						imageId = AddMedia(mediaPath, mediaType, 0, _asid, _area);
 						if (polyfile) {
-							imageId = AddMedia(file2, mediaType, imageId, _asid, _area);
+							imageId = AddMedia(mediaPath, mediaType, imageId, _asid, _area);
 						}
 					}
 					catch (Exception ex) {
@@ -1778,7 +1776,7 @@ namespace FamiliesSync {
 					srcId = db.Insert(src);
 				}
 				else {
-					// it's an inline source record with no corresponding GedcomSouceRecord
+					// it's an inline source record with no corresponding GedcomSourceRecord
 					MasterSource ms = new MasterSource();
 					ms.IDSR = 2;
 					while (usedIDSRs.Contains(ms.IDSR))  // 1 is always in the list
@@ -1828,10 +1826,10 @@ namespace FamiliesSync {
 					src.SrcText = textRecord.Data;
 				}
 				if (sr.UserDefinedIDs.Count > 0)
-					src.SrcCallNum = ((GedcomRecord)sr.UserDefinedIDs[0]).Data;
+					src.SrcCallNum = sr.UserDefinedIDs[0].Data;
 
 				if (sr.SourceRepositories.Count > 0) {
-					string refId = ((GedcomRecord)sr.SourceRepositories[0]).XRefId;
+					string refId = sr.SourceRepositories[0].XRefId;
 					src.IDAR = GetId(refId);
 				}
 				GedcomRecord itRecord = sr.ChildRecords.GetLineByTag("_ITALIC");
@@ -1855,7 +1853,7 @@ namespace FamiliesSync {
 			foreach (GedcomRepositoryRecord r in repositories) {
 				address = new Address();
 				address.IDAR = r.GetId();
-				address.Kind = 2;
+				address.Kind = (byte)Address.AddressKind.Repository;
 				GedcomRecord name = r.ChildRecords.GetLineByTag("NAME");
 				if (name != null)
 					address.AddrName = name.Data;
@@ -1902,37 +1900,37 @@ namespace FamiliesSync {
 		static string GetNotes(List<GedcomNoteStructure> noteStructures, GedcomRecordList noteRecords, int id, Database.IdType idType) {
 			StringBuilder sb = new StringBuilder();
 			foreach (GedcomNoteStructure note in noteStructures) {
-				string nText;
+				string noteText;
 				if (!string.IsNullOrEmpty(note.Text)) {
-					nText = note.Text;
+					noteText = note.Text;
 				}
 				else if (!string.IsNullOrEmpty(note.XRefId)) {
 					try {
-						nText = noteRecords[note.XRefId].Data;
+						noteText = noteRecords[note.XRefId].Data;
 					}
 					catch (Exception) {
-						nText = "";
+						noteText = "";
 					}
 				}
 				else {
-					nText = "";
+					noteText = "";
 				}
-				if (idType == Database.IdType.ResearchNotes && !nText.StartsWith("(Research)"))
+				if (idType == Database.IdType.ResearchNotes && !noteText.StartsWith("(Research)"))
 					continue;
-				if (idType != Database.IdType.ResearchNotes && nText.StartsWith("(Research)"))
+				if (idType != Database.IdType.ResearchNotes && noteText.StartsWith("(Research)"))
 					continue;
-				if (idType == Database.IdType.MedicalNotes && !nText.StartsWith("(Medical)"))
+				if (idType == Database.IdType.MedicalNotes && !noteText.StartsWith("(Medical)"))
 					continue;
-				if (idType != Database.IdType.MedicalNotes && nText.StartsWith("(Medical)"))
+				if (idType != Database.IdType.MedicalNotes && noteText.StartsWith("(Medical)"))
 					continue;
 				if (idType == Database.IdType.ResearchNotes || idType == Database.IdType.MedicalNotes) {
-					string[] ss = nText.Split(new char[] { ':' }, 2);
-					if (ss.Length == 2)
-						nText = ss[1].Trim();
+					string[] parts = noteText.Split(new char[] { ':' }, 2);
+					if (parts.Length == 2)
+						noteText = parts[1].Trim();
 				}
 				if (sb.Length > 0)
 					sb.AppendLine();
-				sb.Append(nText);
+				sb.Append(noteText);
 
 				if (id != 0) {
 					var records = note.ChildRecords.GetLinesByTag(GedcomTag.SOUR);
@@ -1944,9 +1942,9 @@ namespace FamiliesSync {
 
 		static bool CheckMediaCopy(Database.MediaType mediaType, byte idType, byte picPref) {
 			List<int>
-					EventTable = new List<int> { 1, 2, 3, 4, 20, 30, 50, 72 },
-					SourceTable = new List<int> { 40, 41 },
-					OtherTable = new List<int> { 70, 71 };
+					events = new List<int> { 1, 2, 3, 4, 20, 30, 50, 72 },
+					sources = new List<int> { 40, 41 },
+					places = new List<int> { 70, 71 };
 			if (mediaType == Database.MediaType.Picture) {
 				if (!form1.settings.CopyPictures)
 					return false;
@@ -1969,11 +1967,11 @@ namespace FamiliesSync {
 			}
 			if (idType == 0 && !form1.settings.CopyIndividualPictures)
 				return false;
-			if (EventTable.Contains(idType) && !form1.settings.CopyEventPictures)
+			if (events.Contains(idType) && !form1.settings.CopyEventPictures)
 				return false;
-			if (SourceTable.Contains(idType) && !form1.settings.CopySourcePictures)
+			if (sources.Contains(idType) && !form1.settings.CopySourcePictures)
 				return false;
-			if (OtherTable.Contains(idType) && !form1.settings.CopyPlacePictures)
+			if (places.Contains(idType) && !form1.settings.CopyPlacePictures)
 				return false;
 			return true;
 		}
