@@ -142,11 +142,11 @@ namespace FamiliesSync
                 }
             }
 
-            string[] names = new string[4];
+            string[] restrictions = new string[4];
             // The fourth restriction limits the schema query to user tables, which leaves out
             // system tables and views.
-            names[3] = "Table";
-            DataTable listTables = conn.GetSchema("Tables", names);
+            restrictions[3] = "Table";
+            DataTable listTables = conn.GetSchema("Tables", restrictions);
 
             using (var connection = new SQLiteConnection("Data Source=" + outputFile +
                                               ";Version=3;New=True;Compress=True;"))
@@ -185,26 +185,26 @@ namespace FamiliesSync
                     if (tableName.StartsWith("tbl") && tableName.Length == 5)
                     {
                         if (form1.settings.Tracing) form1.LogMessage("Converting table to SqLite: " + tableName);
-                        var cmdt = new OleDbCommand(tableName, conn) { CommandType = CommandType.TableDirect };
+                        var tableCommand = new OleDbCommand(tableName, conn) { CommandType = CommandType.TableDirect };
                         DataTable schema;
-                        using (var dreader = cmdt.ExecuteReader(CommandBehavior.SchemaOnly))
+                        using (var schemaReader = tableCommand.ExecuteReader(CommandBehavior.SchemaOnly))
                         {
                             if (form1.settings.Tracing) form1.LogMessage("Reading schema table for " + tableName);
-                            schema = dreader.GetSchemaTable();
+                            schema = schemaReader.GetSchemaTable();
                         }
                         using (var command = connection.CreateCommand())
                         {
                             DataTable columns = conn.GetSchema("Columns", new string[4]);
-                            DataRow[] rights = columns.Select("[TABLE_NAME]='" + tableName + "'");
-                            var dict = new Dictionary<string, object>();
-                            foreach (DataRow r in rights)
+                            DataRow[] columnRows = columns.Select("[TABLE_NAME]='" + tableName + "'");
+                            var columnDefaults = new Dictionary<string, object>();
+                            foreach (DataRow r in columnRows)
                             {
                                 string name = (string)r.ItemArray[3];
                                 // The column is renamed here too, so the default-value lookup key
                                 // matches the name used in CREATE TABLE below.
                                 if (name == "Order") name = "OrderX"; // Order is an SQLite reserved word so can't be used as a column name
                                 if (name == "References") name = "ReferencesX"; // References is an SQLite reserved word - ReferenceX also used for Legacy table column name
-                                dict.Add(name, r["COLUMN_DEFAULT"]);
+                                columnDefaults.Add(name, r["COLUMN_DEFAULT"]);
                             }
 
                             var sbCreate = new StringBuilder();
@@ -253,10 +253,10 @@ namespace FamiliesSync
                                 // tblIR and tblMR use their ID column as the key. Most other
                                 // tables use their first column, and the listed tables have no
                                 // primary key at all.
-                                bool pk = false;
+                                bool isPrimaryKey = false;
                                 if (tableName == "tblIR" || tableName == "tblMR")
                                 {
-                                    if (colName == "ID") pk = true;
+                                    if (colName == "ID") isPrimaryKey = true;
                                 }
                                 else
                                     if (column == 0
@@ -266,9 +266,9 @@ namespace FamiliesSync
                                         && tableName != "tblXI"
                                         && tableName != "tblXM"
                                         && tableName != "tblFS"
-                                        && tableName != "tblFX") pk = true;
+                                        && tableName != "tblFX") isPrimaryKey = true;
 
-                                if (pk)
+                                if (isPrimaryKey)
                                 {
                                     sbCreate.Append(" PRIMARY KEY AUTOINCREMENT");
                                     primaryKeyName = colName;
@@ -277,9 +277,9 @@ namespace FamiliesSync
                                 // Access defaults are copied with double quotes changed to single
                                 // quotes, to form SQLite string literals. Text columns with no
                                 // known default get an empty string instead.
-                                if (dict.ContainsKey(colName))
+                                if (columnDefaults.ContainsKey(colName))
                                 {
-                                    var defVal = dict[colName] as string;
+                                    var defVal = columnDefaults[colName] as string;
                                     if (defVal != null)
                                         sbCreate.Append(String.Format(" DEFAULT {0}", defVal.Replace("\"", "'")));
                                 }
@@ -350,24 +350,24 @@ namespace FamiliesSync
                             {
                                 {
                                     DataRow[] indexRows;
-                                    names = new string[4];
-                                    dataTableIndex = conn.GetSchema("Indexes", names);
+                                    restrictions = new string[4];
+                                    dataTableIndex = conn.GetSchema("Indexes", restrictions);
                                     if (dataTableIndex.Rows.Count > 0)
                                     {
                                         indexRows = dataTableIndex.Select("[TABLE_NAME]='" + tableName + "'");
                                         if (indexRows != null)
-                                            foreach (DataRow c in indexRows)
+                                            foreach (DataRow indexRow in indexRows)
                                             {
-                                                string indexName = System.Convert.ToString(c["COLUMN_NAME"]);
+                                                string indexColumn = System.Convert.ToString(indexRow["COLUMN_NAME"]);
                                                 // Only columns whose names start with "ID" and that
                                                 // are not the primary key get an SQLite index. IF
                                                 // NOT EXISTS covers index rows that are listed more
                                                 // than once for the same column.
-                                                if (indexName != primaryKeyName && indexName.StartsWith("ID"))
+                                                if (indexColumn != primaryKeyName && indexColumn.StartsWith("ID"))
                                                 {
                                                     command.CommandText =
                                                         String.Format("CREATE INDEX IF NOT EXISTS {0}_{1}_X ON {0}({1})", tableName,
-                                                            indexName);
+                                                            indexColumn);
                                                     command.ExecuteNonQuery();
                                                 }
                                             }
@@ -454,25 +454,25 @@ namespace FamiliesSync
 
                                             if (tableName == "tblIR")
                                             {
-                                                int idx = (int)dread["IDIR"];
+                                                int individualId = (int)dread["IDIR"];
                                                 // The row with IDIR 0 carries the next individual
                                                 // number in its IDAR column. Every other row moves
                                                 // the highest real ID forward.
-                                                if (idx == 0)
+                                                if (individualId == 0)
                                                     nextIndividual = (int)dread["IDAR"];
-                                                else if (idx > maximumIndividual)
-                                                        maximumIndividual = idx;
+                                                else if (individualId > maximumIndividual)
+                                                        maximumIndividual = individualId;
                                             } else
                                                 if (tableName == "tblMR")
                                                 {
-                                                    int idx = (int)dread["IDMR"];
+                                                    int familyId = (int)dread["IDMR"];
                                                     // Families use the same scheme: the row with IDMR 0
                                                     // keeps the next family number in IDTRSeal.
-                                                    if (idx == 0)
+                                                    if (familyId == 0)
                                                         nextFamily = (int)dread["IDTRSeal"];
                                                     else
-                                                        if (idx > maximumFamily)
-                                                            maximumFamily = idx;
+                                                        if (familyId > maximumFamily)
+                                                            maximumFamily = familyId;
                                                 }
                                                 else if (tableName == "tblBP")
                                                 {
@@ -485,9 +485,8 @@ namespace FamiliesSync
                                                         if (Directory.Exists((string)fields[1]))
                                                             imagePaths.Add((int)fields[0], (string)fields[1]);
                                                     }
-                                                    catch (Exception e)
+                                                    catch (Exception)
                                                     {
-                                                        var s = e.Message;
                                                     }
                                                 }
                                                 else if (tableName == "tblBR")
@@ -514,42 +513,42 @@ namespace FamiliesSync
                                                             if (cancelled) break;
                                                         }
 
-                                                        string idPicName = "";
-                                                        string idPicFileName = null;
+                                                        string captureFileName = "";
+                                                        string mediaFileName = null;
                                                         int idBPPic = 0;
                                                         if (picType == (byte)PicType.Picture)
                                                         {
-                                                            idPicFileName = dread["PicName"] as string;
+                                                            mediaFileName = dread["PicName"] as string;
                                                             idBPPic = (int)dread["IDBPPic"];
                                                         }
                                                         else if (picType == (byte)PicType.Url)
-                                                            idPicFileName = dread["PicSoundNameURL"] as string;
+                                                            mediaFileName = dread["PicSoundNameURL"] as string;
                                                         else
                                                         {
-                                                            idPicFileName = dread["PicSoundName"] as string;
-                                                            idPicName = dread["PicName"] as string;
+                                                            mediaFileName = dread["PicSoundName"] as string;
+                                                            captureFileName = dread["PicName"] as string;
                                                             idBPPic = (int)dread["IDBPSound"];
                                                         }
 
                                                         // A row with no media file name is skipped entirely.
                                                         // The continue jumps past ExecuteNonQuery, so that
                                                         // tblBR row is not copied.
-                                                        if (string.IsNullOrEmpty(idPicFileName))
+                                                        if (string.IsNullOrEmpty(mediaFileName))
                                                             continue;
                                                         else
                                                         {
                                                             // Get essential media details
 
-                                                            if (!string.IsNullOrEmpty(idPicFileName) && picType != (byte)PicType.Url)
+                                                            if (!string.IsNullOrEmpty(mediaFileName) && picType != (byte)PicType.Url)
                                                             {
                                                                 string mediaPath = null;
 
                                                                 try
                                                                 {
-                                                                    mediaPath = GetMediaPath(idBPPic, idPicFileName, imagePaths);
+                                                                    mediaPath = GetMediaPath(idBPPic, mediaFileName, imagePaths);
                                                                     if (mediaPath == null || mediaPath.Length == 0)
                                                                         throw new Exception(String.Format("Media file {0} missing",
-                                                                            idPicFileName));
+                                                                            mediaFileName));
                                                                     var mediaID = 0;
                                                                     bool mediaIdAssigned = false;
                                                                     string originalImage = "";
@@ -583,10 +582,10 @@ namespace FamiliesSync
                                                                     {
                                                                         if (picType == (byte)PicType.Picture)
                                                                         {
-                                                                            Image imageSmall;
+                                                                            Image sourceImage;
                                                                             try
                                                                             {
-                                                                                imageSmall = Image.FromFile(mediaPath);
+                                                                                sourceImage = Image.FromFile(mediaPath);
                                                                             }
                                                                             catch (FileNotFoundException ex)
                                                                             {
@@ -609,18 +608,16 @@ namespace FamiliesSync
                                                                             int screenX = resolution;
                                                                             int screenY = resolution;
                                                                             int actualX = screenX;
-                                                                            if (imageSmall.Width <= actualX)
-                                                                                actualX = imageSmall.Width;
+                                                                            if (sourceImage.Width <= actualX)
+                                                                                actualX = sourceImage.Width;
                                                                             // Integer arithmetic truncates here, so a very wide
                                                                             // image can give a height of 0.
-                                                                            int actualY = imageSmall.Height * actualX / imageSmall.Width;
+                                                                            int actualY = sourceImage.Height * actualX / sourceImage.Width;
                                                                             if (actualY > screenY)
                                                                             {
-                                                                                actualX = imageSmall.Width * screenY / imageSmall.Height;
+                                                                                actualX = sourceImage.Width * screenY / sourceImage.Height;
                                                                                 actualY = screenY;
                                                                             }
-
-                                                                            Image image;
 
                                                                             try
                                                                             {
@@ -629,31 +626,30 @@ namespace FamiliesSync
                                                                                     Graphics.FromImage(bitmap);
                                                                                 graphics.InterpolationMode =
                                                                                     InterpolationMode.HighQualityBicubic;
-                                                                                graphics.DrawImage(imageSmall, 0, 0, actualX,
+                                                                                graphics.DrawImage(sourceImage, 0, 0, actualX,
                                                                                     actualY);
                                                                                 graphics.Dispose();
-                                                                                image = bitmap;
                                                                                 using (var ms = new MemoryStream())
                                                                                 {
-                                                                                    image.Save(ms, ImageFormat.Jpeg);
+                                                                                    bitmap.Save(ms, ImageFormat.Jpeg);
                                                                                     ms.Seek(0, SeekOrigin.Begin);
                                                                                     using (var reader = new BinaryReader(ms))
                                                                                     {
                                                                                         originalImageBytes = reader.ReadBytes((int)ms.Length);
                                                                                     }
                                                                                 }
-                                                                                image.Dispose();
+                                                                                bitmap.Dispose();
 
                                                                                 // Create the thumbnail
-                                                                                float scaleX = 64.0f / imageSmall.Width;
-                                                                                float scaleY = 64.0f / imageSmall.Height;
+                                                                                float scaleX = 64.0f / sourceImage.Width;
+                                                                                float scaleY = 64.0f / sourceImage.Height;
                                                                                 float scale = Math.Max(scaleX, scaleY);
-                                                                                actualX = (int)(imageSmall.Width * scale);
-                                                                                actualY = (int)(imageSmall.Height * scale);
-                                                                                using (Image image2 = imageSmall.GetThumbnailImage(actualX, actualY, null, new IntPtr()))
+                                                                                actualX = (int)(sourceImage.Width * scale);
+                                                                                actualY = (int)(sourceImage.Height * scale);
+                                                                                using (Image thumbnail = sourceImage.GetThumbnailImage(actualX, actualY, null, IntPtr.Zero))
                                                                                 using (var ms = new MemoryStream())
                                                                                 {
-                                                                                    image2.Save(ms, ImageFormat.Jpeg);
+                                                                                    thumbnail.Save(ms, ImageFormat.Jpeg);
                                                                                     ms.Seek(0, SeekOrigin.Begin);
                                                                                     using (var reader = new BinaryReader(ms))
                                                                                     {
@@ -669,7 +665,7 @@ namespace FamiliesSync
                                                                             }
                                                                             finally
                                                                             {
-                                                                                imageSmall.Dispose();
+                                                                                sourceImage.Dispose();
                                                                             }
 
                                                                             // These Base64 strings are used only when the media
@@ -712,7 +708,7 @@ namespace FamiliesSync
                                                                                     // If it is missing or cannot be read, the thumbnail
                                                                                     // is left empty.
                                                                                     string capturePath = GetMediaPath((int)dread["IDBPSound"],
-                                                                                        idPicName, imagePaths);
+                                                                                        captureFileName, imagePaths);
                                                                                     thumbnailImageBytes = File.ReadAllBytes(capturePath);
                                                                                     thumbnailImage = System.Convert.ToBase64String(thumbnailImageBytes);
                                                                                 }
@@ -751,7 +747,7 @@ namespace FamiliesSync
                                                                         }
                                                                         rowCommand.Parameters["Image"].Value = "";
                                                                         rowCommand.Parameters["Thumbnail"].Value = "";
-                                                                        rowCommand.Parameters["ImageId"].Value = mediaID++;
+                                                                        rowCommand.Parameters["ImageId"].Value = mediaID;
                                                                     }
                                                                     else
                                                                     {
@@ -960,20 +956,19 @@ namespace FamiliesSync
             mediaPath = "";
             // As a last resort, every known folder is searched in order. The first folder that
             // holds the file wins.
-            foreach (var s in imagePaths.Values)
+            foreach (var folder in imagePaths.Values)
             {
                 try
                 {
-                    var mPath = Path.Combine(s, filename);
-                    if (File.Exists(mPath))
+                    var candidatePath = Path.Combine(folder, filename);
+                    if (File.Exists(candidatePath))
                     {
-                        mediaPath = mPath;
+                        mediaPath = candidatePath;
                         break;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var s2 = e.Message;
                 }
             }
 

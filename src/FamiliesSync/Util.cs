@@ -57,7 +57,7 @@ namespace FamiliesSync
         /// Frees an icon handle returned by SHGetFileInfo. Call it only after the icon has been
         /// cloned, since the clone must not depend on the handle.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("User32.dll")]
+        [DllImport("User32.dll")]
         public static extern int DestroyIcon(IntPtr hIcon);
 
 
@@ -92,19 +92,19 @@ namespace FamiliesSync
             }
             // Packing: 51.3417 gives 51*10000 + 20*100 + about 30.1 = about 512030.1. Seconds are
             // not rounded, so floating-point error can leave a fraction, or a value just below 60.
-            double dYVal = Math.Abs(coordinate);
-            double dlatlong = Math.Floor(dYVal) * 10000;
-            double dTemp = dYVal - Math.Floor(dYVal);
-            double dMin = dTemp * 60;
-            dlatlong += Math.Floor(dMin) * 100;
-            double dTemp2 = dMin - Math.Floor(dMin);
-            double dSecs = dTemp2 * 60;
-            dlatlong += dSecs;
+            double magnitude = Math.Abs(coordinate);
+            double packed = Math.Floor(magnitude) * 10000;
+            double degreeFraction = magnitude - Math.Floor(magnitude);
+            double minutes = degreeFraction * 60;
+            packed += Math.Floor(minutes) * 100;
+            double minuteFraction = minutes - Math.Floor(minutes);
+            double seconds = minuteFraction * 60;
+            packed += seconds;
             if (coordinate < 0)
             {
-                dlatlong *= -1;
+                packed *= -1;
             }
-            return dlatlong;
+            return packed;
         }
 
         /// <summary>
@@ -129,11 +129,11 @@ namespace FamiliesSync
             SHGetFileInfo(sFilename, 0, ref shfileinfo,(uint) Marshal.SizeOf(shfileinfo), SHGFI_ICON | SHGFI_SMALLICON);
             // The icon is cloned so it stays usable after DestroyIcon frees the original handle on
             // the next line.
-            using (Icon ti = (Icon) System.Drawing.Icon.FromHandle(shfileinfo.hIcon).Clone())
+            using (Icon icon = (Icon) Icon.FromHandle(shfileinfo.hIcon).Clone())
             {
                 // cleanup - you need this to prevent memory leaks
                 DestroyIcon(shfileinfo.hIcon);
-                return ti.ToBitmap();
+                return icon.ToBitmap();
             }
         }
     }
