@@ -18,7 +18,7 @@ namespace FamiliesSync
 		/// <summary>
 		/// The in-place control writes in the grid's font, as the rows do.
 		/// </summary>
-		private void ComfortPropertyGrid_InPlaceCtrlCreated(object sender, InPlaceCtrlCreatedEventArgs e)
+		private void FSPropertyGrid_InPlaceCtrlCreated(object sender, InPlaceCtrlCreatedEventArgs e)
 		{
 			e.InPlaceCtrl.Font = this.Font;
 		}

@@ -38,18 +38,18 @@ namespace FamiliesSync
 			this.NavigationKeyMode = PropertyGrid.NavigationKeyModes.SpecialKeys;
 			this.ToolTipMode = VisualHint.SmartPropertyGrid.PropertyGrid.ToolTipModes.ToolTipsOnLabels | VisualHint.SmartPropertyGrid.PropertyGrid.ToolTipModes.ToolTipsOnValues;
 			// help tip
-			VisualTipOfficeRenderer r = new VisualTipOfficeRenderer();
-			r.Preset = VisualTipOfficePreset.DeepBlue;
-			r.BackgroundEffect = VisualTipOfficeBackgroundEffect.Gleam;
-			_helpVtp.Renderer = r;
+			VisualTipOfficeRenderer renderer = new VisualTipOfficeRenderer();
+			renderer.Preset = VisualTipOfficePreset.DeepBlue;
+			renderer.BackgroundEffect = VisualTipOfficeBackgroundEffect.Gleam;
+			_helpVtp.Renderer = renderer;
 			_helpVtp.DisplayMode = VisualTipDisplayMode.Single;
 			// error tip
 			_errorVisualTip.Image = global::Families.Properties.Resources.Warning;
 			// The error tip gets its own renderer, so its style never changes the help tip.
-			r = new VisualTipOfficeRenderer();
-			r.Preset = VisualTipOfficePreset.Brown;
-			r.BackgroundEffect = VisualTipOfficeBackgroundEffect.None;
-			_errorVtp.Renderer = r;
+			renderer = new VisualTipOfficeRenderer();
+			renderer.Preset = VisualTipOfficePreset.Brown;
+			renderer.BackgroundEffect = VisualTipOfficeBackgroundEffect.None;
+			_errorVtp.Renderer = renderer;
 			// Several error tips may share one location, unlike the help tip, which shows one at a
 			// time.
 			_errorVtp.DisplayMode = VisualTipDisplayMode.MultipleSameLocation;
@@ -159,21 +159,21 @@ namespace FamiliesSync
 			if (((e.ValueValidationResult & (PropertyValue.ValueValidationResult.ErrorFromControl | PropertyValue.ValueValidationResult.ErrorFromProperty)) != 0)
 				&& (ValueNotValidBehaviorMode == ValueNotValidBehaviorModes.ErrorUIState) && (!(_errorVtp.IsTipDisplayed)))
 			{
-				string mes = e.Message;
+				string message = e.Message;
 				// Only an exact FormatError result replaces the message; a result that combines
 				// FormatError with other bits keeps the message from the event.
 				if (e.ValueValidationResult == PropertyValue.ValueValidationResult.FormatError )
-					mes = "InvalidFormat";
+					message = "InvalidFormat";
 
 				// get error dialog
-				Control ctT = (InPlaceControl as IInPlaceControl)?.TextBox; // Useful for ToggleEditor
-				if (ctT == null)
-					ctT = InPlaceControl;
+				Control tipControl = (InPlaceControl as IInPlaceControl)?.TextBox; // Useful for ToggleEditor
+				if (tipControl == null)
+					tipControl = InPlaceControl;
 
-				if (ctT != null)
+				if (tipControl != null)
 				{
 					// prepare the error message
-					_errorVisualTip.Text = mes;
+					_errorVisualTip.Text = message;
 					// Builds a regular-style copy of the tip font once, so the error text is never
 					// shown bold or italic.
 					if (_errorVisualTip.Font.Style != FontStyle.Regular)
@@ -184,8 +184,8 @@ namespace FamiliesSync
 
 					// The bounds come from the in-place control's client rectangle but are mapped
 					// to screen coordinates through the chosen control.
-					Rectangle controlBounds = ctT.RectangleToScreen(InPlaceControl.ClientRectangle);
-					_errorVtp.ShowTip(_errorVisualTip, controlBounds, ctT, VisualTipDisplayOptions.DisplayArrow | VisualTipDisplayOptions.Show | VisualTipDisplayOptions.Animate | VisualTipDisplayOptions.DisplayArrowNE | VisualTipDisplayOptions.DisplayArrowSE);
+					Rectangle controlBounds = tipControl.RectangleToScreen(InPlaceControl.ClientRectangle);
+					_errorVtp.ShowTip(_errorVisualTip, controlBounds, tipControl, VisualTipDisplayOptions.DisplayArrow | VisualTipDisplayOptions.Show | VisualTipDisplayOptions.Animate | VisualTipDisplayOptions.DisplayArrowNE | VisualTipDisplayOptions.DisplayArrowSE);
 				}
 			}
 			base.OnValueValidation (e);
@@ -196,11 +196,11 @@ namespace FamiliesSync
 		/// </summary>
 		protected override void OnInPlaceCtrlVisible(InPlaceCtrlVisibleEventArgs e)
 		{
-			PropInPlaceUpDown c = e.InPlaceCtrl as PropInPlaceUpDown;
-			if (c != null)
+			PropInPlaceUpDown upDown = e.InPlaceCtrl as PropInPlaceUpDown;
+			if (upDown != null)
 			{
 				// avoid crash when move mouse over the numeric up-down
-				c.RealtimeChange = false;
+				upDown.RealtimeChange = false;
 			}
 			base.OnInPlaceCtrlVisible(e);
 		}
@@ -225,14 +225,14 @@ namespace FamiliesSync
 			// both widths at zero.
 			while (prop != prop.RightBound)
 			{
-				Size sz = TextRenderer.MeasureText(prop.Property.DisplayName, this.Font);
-				if (sz.Width > labelSize)
-					labelSize = sz.Width;
+				Size textSize = TextRenderer.MeasureText(prop.Property.DisplayName, this.Font);
+				if (textSize.Width > labelSize)
+					labelSize = textSize.Width;
 				if (prop.Property.Value != null)
 				{
-					sz = TextRenderer.MeasureText(prop.Property.Value.DisplayString, this.Font);
-					if (sz.Width > valueSize)
-						valueSize = sz.Width;
+					textSize = TextRenderer.MeasureText(prop.Property.Value.DisplayString, this.Font);
+					if (textSize.Width > valueSize)
+						valueSize = textSize.Width;
 				}
 				prop.MoveNext();
 			}
@@ -272,7 +272,7 @@ namespace FamiliesSync
 			this.CommentsVisibility = true;
 			this.ReadOnlyVisual = VisualHint.SmartPropertyGrid.PropertyGrid.ReadOnlyVisuals.ValueForeColor;
 			this.TabKeyNavigationMode = VisualHint.SmartPropertyGrid.PropertyGrid.TabKeyNavigationModes.AdvancedMode;
-			this.InPlaceCtrlCreated += new VisualHint.SmartPropertyGrid.PropertyGrid.InPlaceCtrlCreatedEventHandler(this.ComfortPropertyGrid_InPlaceCtrlCreated);
+			this.InPlaceCtrlCreated += new VisualHint.SmartPropertyGrid.PropertyGrid.InPlaceCtrlCreatedEventHandler(this.FSPropertyGrid_InPlaceCtrlCreated);
 			((System.ComponentModel.ISupportInitialize) (this)).EndInit();
 			this.ResumeLayout(false);
 		}

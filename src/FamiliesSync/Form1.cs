@@ -106,7 +106,7 @@ namespace FamiliesSync
         /// </summary>
         public string ConvertToDevice(string inputFile, string outputFile)
         {
-            int resolution = settings.MaxPictureResolution == Settings.Resolution.Auto ? 1024 : (int)settings.MaxPictureResolution;
+            int resolution = settings.MaxPictureResolution == Settings.Resolution.Auto ? (int)Settings.Resolution.R1024 : (int)settings.MaxPictureResolution;
             if (Path.GetExtension(inputFile).Equals(".ged", StringComparison.OrdinalIgnoreCase))
             {
                 return GedToSqlite.Convert(this, resolution, inputFile, outputFile, checkBoxReadOnly.Checked, UpdateProgress);
@@ -293,11 +293,9 @@ namespace FamiliesSync
         /// <summary>
         ///   convert/transfer sqlite to fdb, including ext content like images
         /// </summary>
-        /// <returns></returns>
-        ///
         public static string Convert (Form1 f1, string inputFile, string outputFile, UpdateProgressDelegate updateProgress)
         {
-            // Cache info from the main thread for use in the progress reporting thread
+            // Reset the state kept for one run
             cancelled = false;
             form1 = f1;
             // Counters
@@ -331,37 +329,37 @@ namespace FamiliesSync
                     new SQLiteCommand (
                         "SELECT Setting FROM tblHR WHERE Item = 'LegacyVer'",
                         connection);
-                string version = (string) tableCommand.ExecuteScalar ();
+                string legacyVersion = (string) tableCommand.ExecuteScalar ();
                 tableCommand =
                     new SQLiteCommand (
                         "SELECT Setting FROM tblHR WHERE Item = 'Version'",
                         connection);
-                string vString = (string)tableCommand.ExecuteScalar ();
+                string fileVersion = (string)tableCommand.ExecuteScalar ();
 
                 string blankFile;
-                if (version.StartsWith ("6.0")) {
+                if (legacyVersion.StartsWith ("6.0")) {
                     blankFile = "new6-0.fdb";
-                } else if (version.StartsWith ("7.0")) {
+                } else if (legacyVersion.StartsWith ("7.0")) {
                     blankFile = "new7-0.fdb";
-                } else if (version.StartsWith("7.4")) {
+                } else if (legacyVersion.StartsWith("7.4")) {
                     blankFile = "new7-4.fdb";
-                } else if (vString == "7o") {
+                } else if (fileVersion == "7o") {
                     blankFile = "new7-5o.fdb";
-                } else if (version.StartsWith("7.5")) {
+                } else if (legacyVersion.StartsWith("7.5")) {
                     blankFile = "new7-5.fdb";
-                } else if (version.StartsWith("8.0")) {
+                } else if (legacyVersion.StartsWith("8.0")) {
                     blankFile = "new8-0.fdb";
-                } else if (version.StartsWith("9.0")) {
+                } else if (legacyVersion.StartsWith("9.0")) {
                     blankFile = "new9-0.fdb";
                 } else {
                     throw new Exception (
-                        "Unsupported file version " + vString);
+                        "Unsupported file version " + fileVersion);
                 }
 
                 // Note that we may not change the input file as we may want to convert it back
 
-                int iVersion = int.Parse(version.Substring(0, 1));
-                if (iVersion >= 8)
+                int majorVersion = int.Parse(legacyVersion.Substring(0, 1));
+                if (majorVersion >= 8)
                 {
                     // default picture path for FT2014+
                     // first get root of MyDocsLFTPath from the lookup table
@@ -386,7 +384,7 @@ namespace FamiliesSync
                     picPath = form1.GetUserSetting(form1.DefaultPicturePath);
                 }
 
-                // STEP 1: Copy empty db.
+                // Copy empty db.
                 File.Copy (blankFile, outputFile,true);
 
                 using (var outCon =
@@ -398,9 +396,9 @@ namespace FamiliesSync
                         form1.LogMessage ("Creating file " + outputFile);
                     }
 
-                    // STEP 2: Connect with both the FDB and SQLite databases
+                    // Connect with both the FDB and SQLite databases
                     outCon.Open ();
-                    // STEP 3: Read all tables names from .fdb file
+                    // Read all tables names from .fdb file
                     var tableRestrictions =
                         new string[4] {
                             null, null, null, "Table"
@@ -419,7 +417,7 @@ namespace FamiliesSync
                         separateImageTable = false;
                     }
 
-                    // STEP 5 : For each table name of  fdb file read the table schema
+                    // For each table name of  fdb file read the table schema
                     for (int i = 0;
                         i < tables.Rows.Count;
                         i++)
@@ -431,19 +429,19 @@ namespace FamiliesSync
                         }
 
                         // An OleDbCommand to read schema
-                        var cmd = new OleDbCommand (tablename, outCon) {
+                        var schemaCommand = new OleDbCommand (tablename, outCon) {
                             CommandType = CommandType.TableDirect
                         };
                         DataTable schemaTable;
 
-                        using (var read = cmd.ExecuteReader(CommandBehavior.SchemaOnly)) {
-                            schemaTable = read.GetSchemaTable ();
+                        using (var schemaReader = schemaCommand.ExecuteReader(CommandBehavior.SchemaOnly)) {
+                            schemaTable = schemaReader.GetSchemaTable ();
                         }
 
                         DataTable dbSchemaColumns = outCon.GetSchema("Columns");
-                        var columnRestrictions = dbSchemaColumns.Select("[TABLE_NAME]='" + tablename + "'");
+                        var tableColumns = dbSchemaColumns.Select("[TABLE_NAME]='" + tablename + "'");
                         var columnDefaults = new Dictionary <string, Object> ();
-                        foreach (var column in columnRestrictions) {
+                        foreach (var column in tableColumns) {
                             string key = (string)column.ItemArray[3];
                             if (key == "Order") key = "OrderX";
                             if (key == "References") key = "ReferencesX";
@@ -451,34 +449,27 @@ namespace FamiliesSync
                         }
 
                         // An OleDbCommand to insert/modify
-                        var scmd = outCon.CreateCommand ();
+                        var insertCommand = outCon.CreateCommand ();
                         try {
                             // Configure command
-                            scmd.CommandType = CommandType.Text;
+                            insertCommand.CommandType = CommandType.Text;
                             // Create scheme for database table fields
-                            Dictionary <string, DbType> dbSchema = new Dictionary <string, DbType> ();
                             Dictionary <string, string> rawNames = new Dictionary <string, string> ();
                             Dictionary <string, Type> dbTypes = new Dictionary <string, Type> ();
 
-                            foreach (DataRow drow in schemaTable.Rows) {
-                                string columnName = (string)drow["ColumnName"];
-                                Type type = (Type)drow["DataType"];
+                            foreach (DataRow schemaRow in schemaTable.Rows) {
+                                string columnName = (string)schemaRow["ColumnName"];
+                                Type type = (Type)schemaRow["DataType"];
                                 dbTypes [columnName] = type;
-                                DbType t = DbType.String;
-                                if (type == typeof (int)) t = DbType.Int32;
-                                else if (type == typeof (short)) t = DbType.Int16;
-                                else if (type == typeof (byte)) t = DbType.Byte;
-                                else if (type == typeof (double)) t = DbType.Double;
-                                dbSchema [columnName] = t;
-                                string newKey;
+                                string sqliteName;
                                 if (columnName == "Order") {
-                                    newKey = "OrderX";
+                                    sqliteName = "OrderX";
                                 } else if (columnName == "References") {
-                                    newKey = "ReferencesX";
+                                    sqliteName = "ReferencesX";
                                 } else {
-                                    newKey = columnName;
+                                    sqliteName = columnName;
                                 }
-                                rawNames [newKey] = columnName;
+                                rawNames [sqliteName] = columnName;
 
                             }
                             // Get all data from sqlite
@@ -487,12 +478,12 @@ namespace FamiliesSync
                             var sqlReader = sqlCmd.ExecuteReader ();
 
                             // Create record index lookup
-                            Dictionary <string, int> recIndex = new Dictionary <string, int> ();
+                            Dictionary <string, int> ordinals = new Dictionary <string, int> ();
 
                             foreach (string name in rawNames.Keys) {
                                 int ordinal = sqlReader.GetOrdinal (name);
                                 if (ordinal >= 0) {
-                                    recIndex [name] = ordinal;
+                                    ordinals [name] = ordinal;
                                 }
                             }
                             // For the tblHL and tblHB we have to give a unique id
@@ -500,7 +491,7 @@ namespace FamiliesSync
                             int idHB = 1;
                             OleDbTransaction trans = outCon.BeginTransaction ();
                             try {
-                                scmd.Transaction = trans;
+                                insertCommand.Transaction = trans;
                                 int counter = 0;
                                 while (true) {
                                     try {
@@ -518,10 +509,10 @@ namespace FamiliesSync
                                     if ((tablename == "tblHL") && idHL > 200) continue;
 
                                     // Start insert
-                                    StringBuilder icmd = new StringBuilder ();
-                                    StringBuilder vcmd = new StringBuilder ();
-                                    icmd.Append (string.Format ("INSERT INTO {0} (", tablename));
-                                    vcmd.Append (") VALUES (");
+                                    StringBuilder insertColumns = new StringBuilder ();
+                                    StringBuilder insertValues = new StringBuilder ();
+                                    insertColumns.Append (string.Format ("INSERT INTO {0} (", tablename));
+                                    insertValues.Append (") VALUES (");
 
                                     counter++;
                                     if (counter%100 == 0) {
@@ -530,12 +521,12 @@ namespace FamiliesSync
                                             break;
                                         }
                                     }
-                                    bool hit = false;
+                                    bool skipRecord = false;
                                     // Set parameters
-                                    foreach (string kv in rawNames.Keys) {
-                                        string columnName = rawNames [kv];
-                                        if (recIndex.ContainsKey (kv)) {
-                                            int position = recIndex [kv];
+                                    foreach (string sqliteName in rawNames.Keys) {
+                                        string columnName = rawNames [sqliteName];
+                                        if (ordinals.ContainsKey (sqliteName)) {
+                                            int position = ordinals [sqliteName];
                                             object value;
                                             try {
                                                 value = sqlReader [position];
@@ -561,22 +552,22 @@ namespace FamiliesSync
                                             if ((tablename == "tblHR") && (columnName == "Item")) {
                                                 if (value.ToString ().StartsWith ("GEDCOM_") || 
                                                     value.ToString ().StartsWith("FAMILIES_")) {
-                                                    hit = true;
+                                                    skipRecord = true;
                                                     break;
                                                 }
                                             }
-                                            if (icmd [icmd.Length - 1] != '(') {
-                                                icmd.Append (", ");
+                                            if (insertColumns [insertColumns.Length - 1] != '(') {
+                                                insertColumns.Append (", ");
                                             }
-                                            icmd.Append ("[" + columnName + "]");
-                                            if (vcmd [vcmd.Length - 1] != '(') {
-                                                vcmd.Append (", ");
+                                            insertColumns.Append ("[" + columnName + "]");
+                                            if (insertValues [insertValues.Length - 1] != '(') {
+                                                insertValues.Append (", ");
                                             }
                                             Type valType = dbTypes [columnName];
 
                                             if ((tablename == "tblBR") && (columnName == "IDBPPic") &&
                                                 ((int) (long) value == -1)) {
-                                                vcmd.Append (
+                                                insertValues.Append (
                                                     idBP.ToString ()); // assume this field shows up BEFORE all the others are converted, don't replace zero if encountered after
                                                 // Add pic to picPath
                                                 string fullName = "";
@@ -590,23 +581,23 @@ namespace FamiliesSync
                                                     } else {
                                                         imageBytes = System.Convert.FromBase64String((string)sqlReader["Image"]);
                                                     }
-                                                    Bitmap im = new Bitmap(new MemoryStream(imageBytes));
+                                                    Bitmap bitmap = new Bitmap(new MemoryStream(imageBytes));
                                                     string name = (string)sqlReader["PicName"];
                                                     fullName = Path.Combine(picPath, name);
                                                     if (!IsInsideFolder(picPath, fullName)) {
                                                         throw new IOException("Picture name points outside the picture folder");
                                                     }
-                                                    im.Save(fullName);
-                                                    im.Dispose();
+                                                    bitmap.Save(fullName);
+                                                    bitmap.Dispose();
                                                     okPictures++;
                                                 } catch (Exception) {
                                                     errors++;
                                                     form1.LogMessage(string.Format("Failed to write new picture to {0}", fullName));
                                                 }
                                             } else if ((tablename == "tblHL") && (columnName == "IDHL")) {
-                                                vcmd.Append (idHL++);
+                                                insertValues.Append (idHL++);
                                             } else if ((tablename == "tblHB") && (columnName == "IDHB")) {
-                                                vcmd.Append (idHB++);
+                                                insertValues.Append (idHB++);
                                             } else if (valType == typeof (string)) {
                                                 if (value is System.DBNull) {
                                                     value = "";
@@ -629,22 +620,22 @@ namespace FamiliesSync
                                                     value = sb.ToString ();
                                                 }
                                                 // Quick and dirty hack for newlines
-                                                string pVal = ((string)value).Replace ("\n", "\r\n");
-                                                while (pVal.Contains ("\r\r"))
-                                                    pVal = pVal.Replace ("\r\r", "\r");
+                                                string text = ((string)value).Replace ("\n", "\r\n");
+                                                while (text.Contains ("\r\r"))
+                                                    text = text.Replace ("\r\r", "\r");
 
-                                                pVal = pVal.Replace ("'", "''");
-                                                vcmd.Append ("'" + pVal + "'");
+                                                text = text.Replace ("'", "''");
+                                                insertValues.Append ("'" + text + "'");
 
                                             } else if ((valType == typeof (double)) && !(value is DBNull)) {
                                                 double d = 0;
                                                 double.TryParse ((string)value, NumberStyles.Any, CultureInfo.InvariantCulture, out d);
-                                                vcmd.Append (d.ToString (CultureInfo.InvariantCulture));
+                                                insertValues.Append (d.ToString (CultureInfo.InvariantCulture));
                                             } else {
                                                 if (value is System.DBNull) {
                                                     value = 0;
                                                 }
-                                                vcmd.Append (value.ToString ());
+                                                insertValues.Append (value.ToString ());
                                             }
 
                                             // picPath gets set on the first scan of tblBP
@@ -654,7 +645,7 @@ namespace FamiliesSync
                                                 idBP = (int)(long)sqlReader["IDBP"];
                                             }
 
-                                            if ((iVersion >= 8) && 
+                                            if ((majorVersion >= 8) && 
                                                 (idBP == 0) && 
                                                 (columnName == "PicPath") && 
                                                 !string.IsNullOrEmpty((string) value) && 
@@ -665,15 +656,15 @@ namespace FamiliesSync
                                     }
 
                                     // Skip skipped records
-                                    if (hit) continue;
+                                    if (skipRecord) continue;
 
-                                    scmd.CommandText = icmd.ToString () + vcmd.ToString () + ");";
+                                    insertCommand.CommandText = insertColumns.ToString () + insertValues.ToString () + ");";
                                     try {
-                                        scmd.ExecuteNonQuery ();
+                                        insertCommand.ExecuteNonQuery ();
                                     } catch (OleDbException ex02) {
                                         errors++;
                                         form1.LogMessage(string.Format ("Error inserting record [{0}]: {1}",
-                                                                       scmd.CommandText, ex02.Message));
+                                                                       insertCommand.CommandText, ex02.Message));
                                     }
                                 }
                                 sqlReader.Close ();
@@ -689,15 +680,15 @@ namespace FamiliesSync
                                 }
                             }
                         } finally {
-                            if (scmd != null) {
-                                scmd.Dispose ();
+                            if (insertCommand != null) {
+                                insertCommand.Dispose ();
                             }
                         }
 
                         // Set pic path for FT2014+ files
                         // FT7 files have a PicPath of a specific picture (which causes FT to append a file name to that path)
                         // FT2014 files have a PicPath of the default folder.  The pictures are stored one level deeper than this.
-                        if ((iVersion >= 8) && (tablename == "tblBP") && (idBP == 0))
+                        if ((majorVersion >= 8) && (tablename == "tblBP") && (idBP == 0))
                         {
                             using (var oledbCommand = outCon.CreateCommand())
                             {
@@ -741,13 +732,9 @@ namespace FamiliesSync
                     if (cancelled) {
                         throw new Exception ("Transfer was cancelled by user");
                     }
-                    string msg = string.Format ("{0} errors, {1} individuals, {2} families, {3} new pictures", errors,
-                                               individuals, families, okPictures);
-                    return msg;
+                    return string.Format ("{0} errors, {1} individuals, {2} families, {3} new pictures", errors,
+                                          individuals, families, okPictures);
                 }
-            } catch (Exception ex) {
-                string msg = ex.Message;
-                throw;
             } finally {
                 connection.Close ();
             }
@@ -761,8 +748,6 @@ namespace FamiliesSync
             }
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
-
-        private int idHL = 1;
 
         private static bool cancelled = false;
         private static string picPath;

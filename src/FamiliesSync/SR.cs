@@ -51,16 +51,16 @@ namespace FamiliesSync
 
         public static string GetString(string name, int maxCharactersInLine)
         {
-            string s = GetString((CultureInfo)null, name);
+            string text = GetString((CultureInfo)null, name);
 
             // Break the string by character '\n'
-            string[] sArr = s.Split('\n');
+            string[] lines = text.Split('\n');
             // Now split each line in pieces not longer than
             // 'maxCharactersInLine'
             StringBuilder formattedString = new StringBuilder();
-            for (int i = 0; i < sArr.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
-                string line = sArr[i].Trim();
+                string line = lines[i].Trim();
                 if (line.Length <= maxCharactersInLine)
                 {
                     // no splitting here
@@ -68,28 +68,28 @@ namespace FamiliesSync
                 }
                 else
                 {
-                    StringBuilder sb1 = new StringBuilder();
-                    string[] lineArr = line.Split(' ');
-                    foreach (string str in lineArr)
+                    StringBuilder currentLine = new StringBuilder();
+                    string[] words = line.Split(' ');
+                    foreach (string word in words)
                     {
                         // A new line starts only when the current one already has text, so a word
                         // longer than maxCharactersInLine stays whole on its own line. With a
                         // limit of 10, "aaa bbbb cc" gives "aaa bbbb" and "cc", since adding " cc"
                         // would make 11.
-                        if (sb1.Length > 0 && (sb1.Length + 1 + str.Length) > maxCharactersInLine)
+                        if (currentLine.Length > 0 && (currentLine.Length + 1 + word.Length) > maxCharactersInLine)
                         {
-                            formattedString.AppendLine(sb1.ToString());
-                            sb1.Length = 0;
+                            formattedString.AppendLine(currentLine.ToString());
+                            currentLine.Length = 0;
                         }
-                        if (sb1.Length > 0)
+                        if (currentLine.Length > 0)
                         {
-                            sb1.Append(" ");
+                            currentLine.Append(" ");
                         }
-                        sb1.Append(str);
+                        currentLine.Append(word);
                     }
-                    if (sb1.Length > 0)
+                    if (currentLine.Length > 0)
                     {
-                        formattedString.AppendLine(sb1.ToString());
+                        formattedString.AppendLine(currentLine.ToString());
                     }
                 }
             }
@@ -106,23 +106,22 @@ namespace FamiliesSync
                 return "";
             }
 
-            var file1 = GetLoader("FamiliesSync.Families");
-            var file2 = GetLoader("FamiliesSync.FamiliesSync");
+            var familiesLoader = GetLoader("FamiliesSync.Families");
+            var familiesSyncLoader = GetLoader("FamiliesSync.FamiliesSync");
 
-            string res = null;
             // Families is searched before FamiliesSync. If neither has the key, the key itself is
             // returned.
-            res = file1.Resources.GetString(name, culture);
-            if (res == null)
+            string text = familiesLoader.Resources.GetString(name, culture);
+            if (text == null)
             {
-                res = file2.Resources.GetString(name, culture);
+                text = familiesSyncLoader.Resources.GetString(name, culture);
             }
             
-            if (res == null)
+            if (text == null)
             {
-                res = name;
+                text = name;
             }
-            return res;
+            return text;
         }
 
         /// <summary>
@@ -133,15 +132,15 @@ namespace FamiliesSync
         /// </summary>
         public static string GetForGender(string name, bool male)
         {
-            var s = GetString(name).Trim();
-            var arr = s.Split('/');
+            var text = GetString(name).Trim();
+            var parts = text.Split('/');
             // Without a slash the whole text serves both genders. Parts after the second are
             // ignored. "actor/actress" gives "actress" for female.
-            if (arr.Length < 2)
+            if (parts.Length < 2)
             {
-                return arr[0].Trim();
+                return parts[0].Trim();
             }
-            return arr[male ? 0 : 1].Trim();
+            return parts[male ? 0 : 1].Trim();
         }
 
         static object _lock = new object();
