@@ -30,10 +30,10 @@ namespace FamiliesSync
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormPromptSingleImageTable));
             this.buttonCancel = new System.Windows.Forms.Button();
-            this.buttonRemoveOnline = new System.Windows.Forms.Button();
+            this.buttonEnableSeparateMediaTable = new System.Windows.Forms.Button();
             this.labelNeedValidation = new System.Windows.Forms.Label();
             this.checkBoxDisable = new System.Windows.Forms.CheckBox();
-            this.buttonRemoveEmail = new System.Windows.Forms.Button();
+            this.buttonGoToSettings = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // buttonCancel
@@ -46,15 +46,15 @@ namespace FamiliesSync
             this.buttonCancel.Text = "Cancel";
             this.buttonCancel.UseVisualStyleBackColor = true;
             // 
-            // buttonRemoveOnline
+            // buttonEnableSeparateMediaTable
             // 
-            this.buttonRemoveOnline.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.buttonRemoveOnline.Location = new System.Drawing.Point(19, 180);
-            this.buttonRemoveOnline.Name = "buttonRemoveOnline";
-            this.buttonRemoveOnline.Size = new System.Drawing.Size(195, 28);
-            this.buttonRemoveOnline.TabIndex = 10;
-            this.buttonRemoveOnline.Text = "Enable SeparateMediaTable setting";
-            this.buttonRemoveOnline.UseVisualStyleBackColor = true;
+            this.buttonEnableSeparateMediaTable.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.buttonEnableSeparateMediaTable.Location = new System.Drawing.Point(19, 180);
+            this.buttonEnableSeparateMediaTable.Name = "buttonEnableSeparateMediaTable";
+            this.buttonEnableSeparateMediaTable.Size = new System.Drawing.Size(195, 28);
+            this.buttonEnableSeparateMediaTable.TabIndex = 10;
+            this.buttonEnableSeparateMediaTable.Text = "Enable SeparateMediaTable setting";
+            this.buttonEnableSeparateMediaTable.UseVisualStyleBackColor = true;
             // 
             // labelNeedValidation
             // 
@@ -74,15 +74,15 @@ namespace FamiliesSync
             this.checkBoxDisable.Text = "Do not display this information again";
             this.checkBoxDisable.UseVisualStyleBackColor = true;
             // 
-            // buttonRemoveEmail
+            // buttonGoToSettings
             // 
-            this.buttonRemoveEmail.DialogResult = System.Windows.Forms.DialogResult.Yes;
-            this.buttonRemoveEmail.Location = new System.Drawing.Point(234, 181);
-            this.buttonRemoveEmail.Name = "buttonRemoveEmail";
-            this.buttonRemoveEmail.Size = new System.Drawing.Size(123, 28);
-            this.buttonRemoveEmail.TabIndex = 11;
-            this.buttonRemoveEmail.Text = "Go to Settings screen";
-            this.buttonRemoveEmail.UseVisualStyleBackColor = true;
+            this.buttonGoToSettings.DialogResult = System.Windows.Forms.DialogResult.Yes;
+            this.buttonGoToSettings.Location = new System.Drawing.Point(234, 181);
+            this.buttonGoToSettings.Name = "buttonGoToSettings";
+            this.buttonGoToSettings.Size = new System.Drawing.Size(123, 28);
+            this.buttonGoToSettings.TabIndex = 11;
+            this.buttonGoToSettings.Text = "Go to Settings screen";
+            this.buttonGoToSettings.UseVisualStyleBackColor = true;
             // 
             // FormPromptSingleImageTable
             // 
@@ -91,8 +91,8 @@ namespace FamiliesSync
             this.ClientSize = new System.Drawing.Size(467, 219);
             this.Controls.Add(this.checkBoxDisable);
             this.Controls.Add(this.buttonCancel);
-            this.Controls.Add(this.buttonRemoveEmail);
-            this.Controls.Add(this.buttonRemoveOnline);
+            this.Controls.Add(this.buttonGoToSettings);
+            this.Controls.Add(this.buttonEnableSeparateMediaTable);
             this.Controls.Add(this.labelNeedValidation);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
@@ -109,9 +109,9 @@ namespace FamiliesSync
         #endregion
 
         private System.Windows.Forms.Button buttonCancel;
-        private System.Windows.Forms.Button buttonRemoveOnline;
+        private System.Windows.Forms.Button buttonEnableSeparateMediaTable;
         private System.Windows.Forms.Label labelNeedValidation;
         private System.Windows.Forms.CheckBox checkBoxDisable;
-        private System.Windows.Forms.Button buttonRemoveEmail;
+        private System.Windows.Forms.Button buttonGoToSettings;
     }
 }

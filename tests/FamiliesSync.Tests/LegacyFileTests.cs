@@ -9,7 +9,7 @@ using Xunit;
 namespace FamiliesSync.Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: a Legacy family file (an SQLite file with Access type names under the Jet
+    /// A Legacy family file (an SQLite file with Access type names under the Jet
     /// stand-in) to the device's SQLite file and back.
     /// </summary>
     public class LegacyFileTests : IDisposable
