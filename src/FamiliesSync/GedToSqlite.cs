@@ -1290,7 +1290,7 @@ namespace FamiliesSync {
 					return null;
 				}
 			}
-			// Validate second date (if secondDateText chars exist)
+			// Validate second date (if there is one)
 			if (secondDateText.Length > 0) {
 				date2Parsed = ParseDate(secondDateText);
 				if (date2Parsed == null)
